@@ -1,0 +1,6 @@
+namespace AppTurismo.Model.Elements
+{
+    public class QRCodeScannerElement : BaseElement
+	{
+    }
+}

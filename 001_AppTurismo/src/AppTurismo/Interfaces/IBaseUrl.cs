@@ -1,0 +1,7 @@
+namespace AppTurismo.Interfaces
+{
+    public interface IBaseUrl
+    {
+        string Get();
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppTurismo.ServerAdapters
+{
+    public enum ResponseStatus
+    {
+        OK, Unavailable, Error
+    }
+}

@@ -1,0 +1,346 @@
+using System.IO;
+using System;
+using Android.Content;
+using Android.Media;
+using Android.Views;
+using AppTurismo.Controls;
+using AppTurismo.Droid.CustomRenderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Android.Widget;
+using Android.Net;
+using Android.OS;
+using Android.Runtime;
+using System.Threading.Tasks;
+
+[assembly: ExportRenderer(typeof(VideoView), typeof(VideoViewRenderer))]
+namespace AppTurismo.Droid.CustomRenderers
+{
+    public class VideoViewRenderer : ViewRenderer<VideoView, RelativeLayout>, MediaPlayer.IOnPreparedListener, Android.Views.TextureView.ISurfaceTextureListener, MediaPlayer.IOnCompletionListener
+    {
+        TextureView _videoview;
+        VideoView _ws;
+        string _videoPath;
+        MediaPlayer _mediaPlayer;
+        int _screenHeight, _screenWidth;
+        bool _ready;
+
+        public VideoViewRenderer(Context context) : base(context)
+        {
+            
+
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<VideoView> e)
+        {
+            base.OnElementChanged(e);
+
+            if (e.NewElement == null)
+                return;
+
+            _ws = e.NewElement;
+            _ws.PauseAction = _ws_PauseRequested;
+            _ws.ResumeAction = _ws_ResumeRequested;
+            _ws.SeekAction = _ws_SeekRequested;
+            _ws.StopAction = _ws_StopRequested;
+            _ws.SourceUpdatedAction = _ws_SourceUpdated;
+
+            _videoPath = _ws.FileSource;
+
+            _videoview = new TextureView(Context);
+            _videoview.SurfaceTextureListener = this;
+
+            RelativeLayout rl = new RelativeLayout(Context);
+            rl.SetHorizontalGravity(GravityFlags.CenterHorizontal);
+            rl.SetVerticalGravity(GravityFlags.CenterVertical);
+            rl.AddView(_videoview);
+
+            SetNativeControl(rl);
+            _ready = false;
+
+            if(_ws.AutoRotate)
+            {
+                SetOrientation(false);
+            }
+
+            if (_videoview.IsAvailable)
+            {
+                // If the TextureView already exists, then immediately start the video now by 
+                // calling our OnSurfaceTextureAvailable handler.
+                OnSurfaceTextureAvailable(_videoview.SurfaceTexture, _videoview.Width, _videoview.Height);
+            }
+        }
+
+        void _ws_SeekRequested(int value)
+        {
+            if (_mediaPlayer != null && _ready)
+            {
+                SetTime(value);
+            }
+        }
+
+        private void _ws_StopRequested()
+        {
+            if (_mediaPlayer != null && _ready)
+            {
+                _mediaPlayer.Stop();
+                _ws.Completed();
+            }
+        }
+
+        private void _ws_ResumeRequested()
+        {
+            if (_mediaPlayer != null && _ready && !_mediaPlayer.IsPlaying)
+            {
+                _mediaPlayer.Start();
+            }
+        }
+
+        private void _ws_PauseRequested()
+        {
+            if (_mediaPlayer != null && _ready && _mediaPlayer.IsPlaying)
+            {
+                _mediaPlayer.Pause();
+            }
+        }
+
+        private void _ws_SourceUpdated(string source)
+        {
+            _videoPath = source;
+            StartVideo();
+        }
+
+        public void OnSurfaceTextureAvailable(Android.Graphics.SurfaceTexture surfaceTexture, int width, int height)
+        {
+            _screenHeight = Control.Height;
+            _screenWidth = Control.Width;
+            if (IsLandscape())
+            {
+                _screenHeight = Control.Width;
+                _screenWidth = Control.Height;
+            }
+            _mediaPlayer = new MediaPlayer();
+            _mediaPlayer.SetOnPreparedListener(this);
+            _mediaPlayer.SetOnCompletionListener(this);
+            var surface = new Surface(surfaceTexture);
+            _mediaPlayer.SetSurface(surface);
+            StartVideo();
+        }
+
+        public bool OnSurfaceTextureDestroyed(Android.Graphics.SurfaceTexture surface)
+        {
+            if (_mediaPlayer != null)
+            {
+                _mediaPlayer.Stop();
+                _mediaPlayer.Reset();
+                _mediaPlayer.Release();
+            }
+            SetOrientation(true);
+            return false;
+        }
+
+        public void OnSurfaceTextureSizeChanged(Android.Graphics.SurfaceTexture surface, int width, int height)
+        {
+
+        }
+
+        public void OnSurfaceTextureUpdated(Android.Graphics.SurfaceTexture surface)
+        {
+
+        }
+
+        public bool IsLandscape()
+        {
+            var windowManager = Android.App.Application.Context.GetSystemService("window").JavaCast<IWindowManager>();
+            var rotation = windowManager.DefaultDisplay.Rotation;
+            bool isLandscape = (rotation == SurfaceOrientation.Rotation90 || rotation == SurfaceOrientation.Rotation270);
+            return isLandscape;
+        }
+
+        protected override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            if (newConfig.Orientation == Android.Content.Res.Orientation.Landscape)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    SetVideoSize(Math.Max(_screenWidth, _screenHeight), Math.Min(_screenWidth, _screenHeight));
+                });
+            }
+            else
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    SetVideoSize(Math.Min(_screenWidth, _screenHeight), Math.Max(_screenWidth, _screenHeight));
+                });
+
+            }
+        }
+
+
+		private	void StartVideo()
+        {
+             Device.BeginInvokeOnMainThread(() =>
+             {
+                   try
+                     {
+                            if (_videoPath.StartsWith("embedded://"))
+                            {
+                                string fileNameonly = Path.GetFileNameWithoutExtension(_videoPath.Replace("embedded://", ""));
+                                _videoPath = "android.resource://" + Context.PackageName + "/" + "raw" + "/" + fileNameonly;
+                                _mediaPlayer.SetDataSource(Context, Android.Net.Uri.Parse(_videoPath));
+                            }
+							else
+                            {
+                                _mediaPlayer.SetDataSource(_videoPath);
+                            }
+
+                            _mediaPlayer.PrepareAsync();
+							
+                     }
+                        catch (Exception ex)
+                        {
+                            System.Console.WriteLine("Starting Video failed: {0}", ex.Message);
+                        }
+                    });
+					
+		   
+
+		}
+
+        private void SetOrientation(bool portraitOnly)
+        {
+
+            var formsActivity = Context as MainActivity;
+            if (portraitOnly)
+            {
+                formsActivity.RequestedOrientation = Android.Content.PM.ScreenOrientation.SensorPortrait;
+            }
+            else
+            {
+                formsActivity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Sensor;
+            }
+        }
+
+        async Task UpdateTime()
+        {
+            while (_mediaPlayer != null)
+            {
+                if (_mediaPlayer.Duration > 0)
+                {
+                    var currentTime = _mediaPlayer.CurrentPosition;
+                    var duration = _mediaPlayer.Duration;
+                    _ws.setCurrentTime(currentTime, duration);
+                }
+                else
+                {
+                    _ws.setCurrentTime(0, 0);
+                }
+
+                await Task.Delay(15);
+            }
+
+        }
+
+        private void SetTime(int t)
+        {
+            if (_mediaPlayer.CurrentPosition != t)
+            {
+                _mediaPlayer.SeekTo(t);
+            }
+        }
+
+        public void OnPrepared(MediaPlayer mediaPlayer)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // Start the video
+                _mediaPlayer.Start();
+
+                _screenHeight = Control.Height;
+                _screenWidth = Control.Width;
+
+                // Update aspect ratio to maintain aspect ratio of the video
+                SetVideoSize(_screenWidth, _screenHeight);
+
+                _ready = true;
+
+                Task.Run(UpdateTime);
+
+            });
+            _ws.Ready();
+
+
+        }
+
+        public void OnCompletion(MediaPlayer mediaPlayer)
+        {
+            _ws.Completed();
+        }
+
+        private void SetVideoSize(int currentViewWidth, int currentViewHeight)
+        {
+            try
+            {
+                int _vWidth, _vHeight;
+                if (IsLandscape())
+                {
+                        _vWidth = Math.Max(currentViewWidth, currentViewHeight);
+                        _vHeight = Math.Min(currentViewHeight, currentViewWidth);
+
+                    if (_ws != null)
+                    {
+                        _ws.SetAsLandscape();
+
+                    }
+                }
+                else
+                {
+                        _vHeight = Math.Max(currentViewWidth, currentViewHeight);
+                        _vWidth = Math.Min(currentViewHeight, currentViewWidth);
+
+                    if (_ws != null)
+                    {
+                        _ws.SetAsPortrait();
+
+                    }
+                }
+
+                currentViewWidth = _vWidth;
+                currentViewHeight = _vHeight;
+
+
+				var videoWidth = (float)_mediaPlayer.VideoWidth;
+				var videoHeight = (float)_mediaPlayer.VideoHeight;
+				var viewWidth = (float)currentViewWidth;
+				var viewHeight = (float)currentViewHeight;
+
+				var videoAspect = videoWidth / videoHeight;
+				var viewAspect = viewWidth / viewHeight;
+                
+
+                var lp = _videoview.LayoutParameters;
+
+                if (videoAspect > viewAspect)
+                {
+                    lp.Width = currentViewWidth;
+                    lp.Height = (int)(currentViewWidth / videoAspect);
+                }
+                else
+                {
+                    lp.Height = currentViewHeight;
+                    lp.Width = (int)(videoAspect * currentViewHeight);
+                }
+
+                _videoview.LayoutParameters = lp;
+
+            }
+            catch
+            {
+
+            }
+        }
+
+        
+    }
+}
