@@ -42,7 +42,7 @@ namespace AppTurismo.ServerAdapters
             }
             else
             {
-                return new ServerResponse(ResponseStatus.Unavailable);
+                return new ServerResponse(ResponseStatus.Unavailable, null);
             }
         }
 
@@ -61,7 +61,7 @@ namespace AppTurismo.ServerAdapters
             }
             else
             {
-                return new ServerResponse(ResponseStatus.Unavailable);
+                return new ServerResponse(ResponseStatus.Unavailable, null);
             }
         }
 

@@ -86,6 +86,7 @@ namespace AppTurismo
             containerRegistry.RegisterForNavigation<DetailWithGalleryElementPage>();
             containerRegistry.RegisterForNavigation<LiveMapElementPage>();
             containerRegistry.RegisterForNavigation<ExternalVideoElementPage>();
+            containerRegistry.RegisterForNavigation<WebviewElementPage>();
             containerRegistry.RegisterForNavigationWithViewModel<SensorialProfileElementPage, SensorialProfileElementPageViewModel>();
         }
 

@@ -7,7 +7,6 @@ using Plugin.ExternalMaps.Abstractions;
 using AppTurismo.Controls;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.MasterDetailPage;
 
 namespace AppTurismo.Views
 {

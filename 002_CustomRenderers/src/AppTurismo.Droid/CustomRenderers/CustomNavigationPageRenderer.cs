@@ -9,6 +9,7 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: ExportRenderer(typeof(CustomNavigationPage), typeof(CustomNavigationPageRenderer))]
 namespace AppTurismo.Droid.CustomRenderers
 {
     public class CustomNavigationPageRenderer : NavigationPageRenderer

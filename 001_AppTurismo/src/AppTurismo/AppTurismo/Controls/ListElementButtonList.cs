@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
 
 namespace AppTurismo.Controls
 {

@@ -202,9 +202,9 @@ namespace AppTurismo.Model
     public class ElementId : IEquatable<ElementId>
     {
         [XmlAttribute]
-        public string Type { get; private set; }
+        public string Type { get; set; }
         [XmlAttribute]
-        public string Id { get; private set; }
+        public string Id { get; set; }
 
         public ElementId()
         {

@@ -1,8 +1,5 @@
-using AppTurismo.CodeGenerator;
-using AppTurismo.Configs;
 using AppTurismo.Controls;
 using AppTurismo.Managers;
-using AppTurismo.Models;
 using AppTurismo.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;

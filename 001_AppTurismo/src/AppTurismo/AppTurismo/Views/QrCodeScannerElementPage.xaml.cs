@@ -1,9 +1,6 @@
 using AppTurismo.ViewModels;
 using Xamarin.Forms;
-using AppTurismo.Helpers;
-using AppTurismo.Mappers;
 using AppTurismo.Controls;
-using AppTurismo.Utility.Model;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

@@ -50,7 +50,7 @@ namespace AppTurismo.Controls.ListElement
             thumbnail = new CachedImage
             {
                 HeightRequest = 40,
-                Aspect = Aspect.AspectFit,
+                Aspect = Xamarin.Forms.Aspect.AspectFit,
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.FillAndExpand,
             };

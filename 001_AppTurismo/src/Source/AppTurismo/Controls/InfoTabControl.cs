@@ -105,7 +105,7 @@ namespace AppTurismo.Controls
 					HorizontalTextAlignment = TextAlignment.Start
 				};
 
-				if (dataItem.Type != ElementInfoItem.ElementInfoItemType.None && !string.IsNullOrEmpty(dataItem.Text))
+				if (dataItem.Type != ElementInfoItem.ElementInfoItemType.Text && !string.IsNullOrEmpty(dataItem.Text))
 				{
 					secondLabel.TextColor = linkColor;
 					var tapGesture = new TapGestureRecognizer();

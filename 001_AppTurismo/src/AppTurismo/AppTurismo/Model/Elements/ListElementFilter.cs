@@ -44,7 +44,7 @@ namespace AppTurismo.Model.Elements
         public bool AllowDuplicateIds { get; set; }
         public FilterDisplayType DisplayType { get; set; }
         public List<ListElementFilterOption> Options { get; private set; }
-        public string Placeholder { get; internal set; }
+        public string Placeholder { get; set; }
         // optional sorting option, if you add options randomly
         public bool AutoSort { get; set; }
 

@@ -4,8 +4,8 @@ namespace AppTurismo.Model.Elements
 
     public class LiveMapElement : MapElement
     {
-        public int UpdateDelay { get; internal set; }
+        public int UpdateDelay { get; set; }
 
-        public int MaxRetries { get; internal set; }
+        public int MaxRetries { get; set; }
     }
 }

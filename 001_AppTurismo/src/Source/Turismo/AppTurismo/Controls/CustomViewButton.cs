@@ -4,6 +4,7 @@ using System.Windows.Input;
 using AppTurismo.Model.AspectDefinitions;
 using NControls;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
 
 namespace AppTurismo.Controls
 {

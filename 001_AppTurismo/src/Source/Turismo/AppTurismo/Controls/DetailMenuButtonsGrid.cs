@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Input;
 using AppTurismo.Model;
 using AppTurismo.Model.Elements;
-using AppTurismo.Model.Views;
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AppTurismo.Controls
+{
+    public class CustomListView : ListView
+    {
+    }
+}

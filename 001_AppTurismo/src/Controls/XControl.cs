@@ -1,0 +1,11 @@
+using NControls;
+
+namespace AppTurismo.CustomRenderers
+{
+    /// <summary>
+    /// Base of the app's drawn and touchable controls (NControlTappable and its buttons)
+    /// </summary>
+    public class XControl : NControlView
+    {
+    }
+}

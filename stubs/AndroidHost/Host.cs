@@ -1,0 +1,358 @@
+// Stand-in for the Android device: launches the head's MainLauncher activity, runs the main-thread queue, prints the screen
+// as text and turns typed lines into touches, keys and sensor readings (tap, touch, type, back, alert, menu, pin, scan, beacon).
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using AppTurismo.Droid.Services;
+using FFImageLoading.Forms;
+using NControls;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
+using Xamarin.Forms.GoogleMaps;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+using ZXing.Net.Mobile.Forms;
+
+namespace AndroidHost
+{
+    public class Host
+    {
+        readonly List<(string Text, TaskCompletionSource<bool> Answer)> alerts = new List<(string, TaskCompletionSource<bool>)>();
+        FormsAppCompatActivity activity;
+
+        /// <summary>True once the activity finished (back on the first page).</summary>
+        public bool Finished => activity?.IsFinishing == true;
+
+        /// <summary>Launches the head's [Activity(MainLauncher = true)] activity; returns what was printed and the first screen.</summary>
+        public string Start() => Run(() =>
+        {
+            PlatformHooks.OpenUri = uri => Console.WriteLine("[open] " + uri);
+            PlatformHooks.DisplayAlert = (page, title, message, accept, cancel) =>
+            {
+                var answer = new TaskCompletionSource<bool>();
+                alerts.Add(($"[alert] {title}: {message}" + (accept == null ? "" : $" [{accept}]") + (cancel == null ? "" : $" [{cancel}]"), answer));
+                return answer.Task;
+            };
+            var type = Assembly.Load("AppTurismo.Droid").GetTypes().First(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true);
+            activity = (FormsAppCompatActivity)Activator.CreateInstance(type);
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+        });
+
+        /// <summary>Runs one input line; returns what was printed meanwhile and the screen after the app settled.</summary>
+        public string Send(string line) => Run(() => Execute(line.Trim()));
+
+        /// <summary>Runs what fell due while no input came (timers, replies, the end of a video).</summary>
+        public void Idle()
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(PlatformHooks.MainContext);
+            Settle(false);
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+
+        string Run(Action action)
+        {
+            var previous = SynchronizationContext.Current;
+            var console = Console.Out;
+            var output = new StringWriter();
+            SynchronizationContext.SetSynchronizationContext(PlatformHooks.MainContext);
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                Settle(false);
+                Guard(action);
+                Settle(true);
+                Console.Write(Screen());
+            }
+            finally
+            {
+                Console.SetOut(console);
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            return output.ToString();
+        }
+
+        static void Guard(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("[error] " + e.GetBaseException().Message);
+            }
+        }
+
+        // Runs the queue until it stays empty ~300 ms (at most 10 s), giving new elements their renderers as it goes.
+        void Settle(bool wait)
+        {
+            var total = Stopwatch.StartNew();
+            var quiet = Stopwatch.StartNew();
+            while (total.ElapsedMilliseconds < 10000)
+            {
+                if (PlatformHooks.HasPending)
+                {
+                    Guard(PlatformHooks.RunPending);
+                    Guard(() => activity?.SyncRenderers());
+                    quiet.Restart();
+                }
+                else if (!wait || quiet.ElapsedMilliseconds >= 300)
+                {
+                    break;
+                }
+                else
+                {
+                    Thread.Sleep(5);
+                }
+            }
+            Guard(() => activity?.SyncRenderers());
+        }
+
+        void Execute(string line)
+        {
+            var parts = line.Split(' ', 2);
+            var arg = parts.Length > 1 ? parts[1].Trim() : "";
+            var args = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (parts[0])
+            {
+                case "":
+                    break;
+                case "quit":
+                    activity.PerformPause();
+                    activity.PerformStop();
+                    break;
+                case "tap":
+                    Tap(arg);
+                    break;
+                case "touch":
+                    var point = args.Length == 3 ? (X: double.Parse(args[1], CultureInfo.InvariantCulture), Y: double.Parse(args[2], CultureInfo.InvariantCulture)) : (0, 0);
+                    switch (Named(args.FirstOrDefault()))
+                    {
+                        case SKCanvasView canvas:
+                            canvas.SendTouch(SKTouchAction.Pressed, new SKPoint((float)point.X, (float)point.Y));
+                            canvas.SendTouch(SKTouchAction.Released, new SKPoint((float)point.X, (float)point.Y));
+                            break;
+                        case NControlView control:
+                            Touch(control, point.X, point.Y);
+                            break;
+                        default:
+                            Console.WriteLine("[no canvas or control named] " + arg);
+                            break;
+                    }
+                    break;
+                case "type":
+                    var name = args.FirstOrDefault();
+                    var text = arg.Length > (name?.Length ?? 0) ? arg.Substring(name.Length).Trim() : "";
+                    if ((Named(name) ?? Shown().FirstOrDefault(e => (e as SearchBar)?.Placeholder == name)) is SearchBar search)
+                        search.Text = text;
+                    else
+                        Console.WriteLine("[no search bar] " + name);
+                    break;
+                case "back":
+                    activity.OnBackPressed();
+                    if (activity.IsFinishing)
+                        Console.WriteLine("[app closed]");
+                    break;
+                case "alert":
+                    if (alerts.Count == 0)
+                    {
+                        Console.WriteLine("[no alert]");
+                        break;
+                    }
+                    var answer = alerts[0].Answer;
+                    alerts.RemoveAt(0);
+                    answer.SetResult(arg == "ok");
+                    break;
+                case "menu":
+                    var master = Shown().OfType<MasterDetailPage>().FirstOrDefault();
+                    if (master != null)
+                        master.IsPresented = true;
+                    break;
+                case "pin":
+                    var map = Shown().OfType<Map>().FirstOrDefault(m => m.Pins.Any(p => p.IsVisible && p.Label == arg));
+                    var pin = map?.Pins.First(p => p.IsVisible && p.Label == arg);
+                    if (map == null)
+                        Console.WriteLine("[no pin] " + arg);
+                    else if (map.SelectedPin == pin)
+                        map.SendInfoWindowClicked(pin);
+                    else
+                        map.SendPinClicked(pin);
+                    break;
+                case "scan":
+                    var scanner = Shown().OfType<ZXingScannerView>().FirstOrDefault();
+                    Console.WriteLine("[scan] " + (scanner == null ? "no camera open" : scanner.ScanFile(arg) ?? "no code read"));
+                    break;
+                case "beacon":
+                    if (arg == "none")
+                        NativeEstimoteBeaconsManager.ReportBeacon(null, 0, 0);
+                    else
+                        NativeEstimoteBeaconsManager.ReportBeacon(args[0], ushort.Parse(args[1]), ushort.Parse(args[2]));
+                    break;
+                default:
+                    Console.WriteLine("[commands] tap TEXT | touch NAME X Y | type NAME TEXT | back | alert ok|cancel | menu | pin LABEL | scan FILE | beacon UUID MAJOR MINOR | beacon none | quit");
+                    break;
+            }
+        }
+
+        // The nearest tappable ancestor of the first element showing text (exact match first, then a part of it).
+        void Tap(string text)
+        {
+            var candidates = Toolbar().Cast<Element>().Concat(Shown()).ToList();
+            var target = candidates.FirstOrDefault(e => Texts(e).Contains(text))
+                ?? candidates.FirstOrDefault(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0));
+            for (var e = target; e != null; e = e.Parent)
+            {
+                switch (e)
+                {
+                    case MenuItem item:
+                        item.Activate();
+                        return;
+                    case Button button:
+                        button.SendClicked();
+                        return;
+                    case NControlView control:
+                        Touch(control, Math.Max(control.Width, 0) / 2, Math.Max(control.Height, 0) / 2);
+                        return;
+                    case Cell cell when cell.Parent is ListView list:
+                        list.NotifyRowTapped(list.RealizedCells.ToList().IndexOf(cell));
+                        return;
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap:
+                        tap.SendTapped(view);
+                        return;
+                }
+            }
+            Console.WriteLine("[nothing to tap shows] " + text);
+        }
+
+        static void Touch(NControlView control, double x, double y)
+        {
+            var points = new[] { new NGraphics.Point(x, y) };
+            control.TouchesBegan(points);
+            control.TouchesEnded(points);
+        }
+
+        Page Root => Application.Current?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? Application.Current?.MainPage;
+
+        static Page Current(Page page) => page is MasterDetailPage md ? Current(md.Detail) : page is NavigationPage nav ? Current(nav.CurrentPage) : page;
+
+        // The pages from the root to the one shown, whose toolbar items the action bar shows.
+        IEnumerable<ToolbarItem> Toolbar()
+        {
+            for (var page = Root; page != null; page = page is MasterDetailPage md ? md.Detail : (page as NavigationPage)?.CurrentPage)
+            {
+                foreach (var item in page.ToolbarItems)
+                    yield return item;
+            }
+        }
+
+        // The visible elements in tree order: an open burger menu, then the page shown.
+        IEnumerable<Element> Shown() => Root == null ? Enumerable.Empty<Element>() : Visible(Root);
+
+        static IEnumerable<Element> Visible(Element element)
+        {
+            if ((element is VisualElement visual && !visual.IsVisible) || element is ToolbarItem)
+                yield break;
+            yield return element;
+            var children = element is MasterDetailPage md ? (md.IsPresented ? new Element[] { md.Master, md.Detail } : new Element[] { md.Detail })
+                : element is NavigationPage nav ? new Element[] { nav.CurrentPage } : element.LogicalChildren.ToArray();
+            foreach (var child in children.Where(c => c != null))
+            {
+                foreach (var e in Visible(child))
+                    yield return e;
+            }
+        }
+
+        // An element of the screen by its x:Name (the field the XAML generator made for it in an ancestor).
+        Element Named(string name) => Shown().FirstOrDefault(e => NameOf(e) == name);
+
+        static string NameOf(Element element)
+        {
+            for (var a = element.Parent; a != null; a = a.Parent)
+            {
+                foreach (var field in a.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (!field.FieldType.IsValueType && field.GetValue(a) == element)
+                        return field.Name;
+                }
+            }
+            return null;
+        }
+
+        static string Source(object source) => source switch
+        {
+            null => null,
+            FileImageSource file => file.File,
+            UriImageSource uri => uri.Uri?.ToString(),
+            _ => source.GetType().Name
+        };
+
+        static IEnumerable<string> Texts(Element e)
+        {
+            var texts = e switch
+            {
+                Label label => new[] { (Platform.GetRenderer(label) as LabelRenderer)?.Control?.Text ?? label.Text ?? label.FormattedText?.ToString() },
+                Button button => new[] { button.Text },
+                MenuItem item => new[] { item.Text, Source(item.Icon) },
+                TextCell cell => new[] { cell.Text },
+                SearchBar search => new[] { search.Text, search.Placeholder },
+                Image image => new[] { Source(image.Source) },
+                CachedImage image => new[] { Source(image.Source) },
+                _ => new string[0]
+            };
+            return texts.Where(t => !string.IsNullOrEmpty(t));
+        }
+
+        string Screen()
+        {
+            var sb = new StringBuilder();
+            var page = Root == null ? null : Current(Root);
+            sb.AppendLine("== " + page?.Title + " ==");
+            var items = Toolbar().Select(i => Texts(i).FirstOrDefault()).ToList();
+            if (items.Count > 0)
+                sb.AppendLine("[toolbar] " + string.Join(" | ", items));
+            foreach (var e in Shown())
+            {
+                var index = e.Parent is ListView list ? list.RealizedCells.ToList().IndexOf(e as Cell) : -1;
+                if (index >= 0)
+                    sb.AppendLine($"- row {index + 1}");
+                else if (e.Parent is CarouselView)
+                    sb.AppendLine("- carousel item");
+                var line = e switch
+                {
+                    Button b => $"[{b.Text}]",
+                    SearchBar s => $"<{s.Placeholder}: {s.Text}>" + (NameOf(s) is string n ? $" ({n})" : ""),
+                    Image or CachedImage => "(image " + Texts(e).FirstOrDefault() + ")",
+                    Map m => string.Join("\n", m.Pins.Where(p => p.IsVisible).Select(p => "(pin " + p.Label + (p == m.SelectedPin ? " *selected*" : "") + ")")),
+                    WebView w => "(web " + ((w.Source as UrlWebViewSource)?.Url ?? w.Source?.GetType().Name) + ")",
+                    SKCanvasView c => Canvas(c),
+                    ZXingScannerView => "(camera)",
+                    _ => string.Join(" / ", Texts(e))
+                };
+                if (!string.IsNullOrWhiteSpace(line))
+                    sb.AppendLine(line.Trim());
+            }
+            foreach (var alert in alerts)
+                sb.AppendLine(alert.Text);
+            return sb.ToString();
+        }
+
+        static string Canvas(SKCanvasView canvas)
+        {
+            var name = NameOf(canvas) ?? "canvas";
+            var path = Path.Combine(Path.GetTempPath(), "appturismo-" + name + ".png");
+            canvas.SavePng(path);
+            return $"(canvas {name}: {path})";
+        }
+    }
+}
