@@ -205,31 +205,34 @@ namespace AndroidHost
             }
         }
 
-        // The nearest tappable ancestor of the first element showing text (exact match first, then a part of it).
+        // The nearest tappable ancestor of the first element showing text (exact match first, then a part of it) that has one.
         void Tap(string text)
         {
             var candidates = Toolbar().Cast<Element>().Concat(Shown()).ToList();
-            var target = candidates.FirstOrDefault(e => Texts(e).Contains(text))
-                ?? candidates.FirstOrDefault(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0));
-            for (var e = target; e != null; e = e.Parent)
+            var matches = candidates.Where(e => Texts(e).Contains(text))
+                .Concat(candidates.Where(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)));
+            foreach (var match in matches)
             {
-                switch (e)
+                for (var e = match; e != null; e = e.Parent)
                 {
-                    case MenuItem item:
-                        item.Activate();
-                        return;
-                    case Button button:
-                        button.SendClicked();
-                        return;
-                    case NControlView control:
-                        Touch(control, Math.Max(control.Width, 0) / 2, Math.Max(control.Height, 0) / 2);
-                        return;
-                    case Cell cell when cell.Parent is ListView list:
-                        list.NotifyRowTapped(list.RealizedCells.ToList().IndexOf(cell));
-                        return;
-                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap:
-                        tap.SendTapped(view);
-                        return;
+                    switch (e)
+                    {
+                        case MenuItem item:
+                            item.Activate();
+                            return;
+                        case Button button:
+                            button.SendClicked();
+                            return;
+                        case NControlView control:
+                            Touch(control, Math.Max(control.Width, 0) / 2, Math.Max(control.Height, 0) / 2);
+                            return;
+                        case Cell cell when cell.Parent is ListView list:
+                            list.NotifyRowTapped(list.RealizedCells.ToList().IndexOf(cell));
+                            return;
+                        case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap:
+                            tap.SendTapped(view);
+                            return;
+                    }
                 }
             }
             Console.WriteLine("[nothing to tap shows] " + text);

@@ -163,8 +163,6 @@ namespace Xamarin.Forms
             => RuntimePlatform == Device.iOS ? iOS : RuntimePlatform == Device.Android ? Android : WinPhone;
     }
 
-    public enum DependencyFetchTarget { GlobalInstance, NewInstance }
-
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
     public class DependencyAttribute : Attribute
     {
@@ -224,7 +222,7 @@ namespace Xamarin.Forms
                     s_types.Insert(0, typeof(TImpl));
         }
 
-        public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
+        public static T Get<T>() where T : class
         {
             if (!s_initialized)
                 Initialize(AppDomain.CurrentDomain.GetAssemblies());
@@ -233,8 +231,6 @@ namespace Xamarin.Forms
                 type = s_types.FirstOrDefault(t => typeof(T).IsAssignableFrom(t));
             if (type == null)
                 return null;
-            if (fetchTarget == DependencyFetchTarget.NewInstance)
-                return (T)Activator.CreateInstance(type);
             lock (s_lock)
             {
                 if (!s_instances.TryGetValue(type, out var instance))

@@ -18,8 +18,6 @@ namespace Xamarin.Forms
     {
         public BindingMode Mode { get; set; }
         public string StringFormat { get; set; }
-        public object FallbackValue { get; set; }
-        public object TargetNullValue { get; set; }
     }
 
     public sealed class Binding : BindingBase
@@ -126,13 +124,9 @@ namespace Xamarin.Forms
             }
             object value;
             if (resolved)
-            {
                 value = Convert(current);
-                if (value == null && Binding.TargetNullValue != null)
-                    value = Binding.TargetNullValue;
-            }
             else
-                value = Binding.FallbackValue ?? _property.DefaultValue;
+                value = _property.DefaultValue;
             _busy = true;
             try
             {

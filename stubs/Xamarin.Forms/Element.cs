@@ -22,12 +22,8 @@ namespace Xamarin.Forms
         Element _parent;
 
         public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-        public event EventHandler ParentSet;
 
         public string AutomationId { get; set; }
-        public string StyleId { get; set; }
-        public string ClassId { get; set; }
 
         public Element Parent
         {
@@ -40,7 +36,6 @@ namespace Xamarin.Forms
                 _parent = value;
                 if (value?.BindingContext != null)
                     SetInheritedBindingContext(this, value.BindingContext);
-                OnParentSet();
                 OnPropertyChanged();
             }
         }
@@ -56,8 +51,6 @@ namespace Xamarin.Forms
                 SetInheritedBindingContext(child, context);
         }
 
-        protected virtual void OnParentSet() => ParentSet?.Invoke(this, EventArgs.Empty);
-
         protected virtual void OnChildAdded(Element child)
         {
             child.Parent = this;
@@ -68,7 +61,6 @@ namespace Xamarin.Forms
         {
             if (child.Parent == this)
                 child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         internal void AddChild(Element child) => OnChildAdded(child);
@@ -137,18 +129,6 @@ namespace Xamarin.Forms
         }
     }
 
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
-        }
-
-        public bool IsFocused { get; }
-        public VisualElement VisualElement { get; }
-    }
-
     public class VisualElement : Element
     {
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
@@ -158,11 +138,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty XProperty = BindableProperty.Create(nameof(X), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty YProperty = BindableProperty.Create(nameof(Y), typeof(double), typeof(VisualElement), 0d);
@@ -192,8 +169,6 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler SizeChanged;
-        public event EventHandler<FocusEventArgs> Focused;
-        public event EventHandler<FocusEventArgs> Unfocused;
 
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
@@ -202,11 +177,8 @@ namespace Xamarin.Forms
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
         public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public double X => (double)GetValue(XProperty);
         public double Y => (double)GetValue(YProperty);
@@ -242,14 +214,7 @@ namespace Xamarin.Forms
             SetValue(WidthProperty, bounds.Width);
             SetValue(HeightProperty, bounds.Height);
             if (sizeChanged)
-            {
-                OnSizeAllocated(bounds.Width, bounds.Height);
                 SizeChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        protected virtual void OnSizeAllocated(double width, double height)
-        {
         }
 
         public bool Focus()
@@ -257,14 +222,7 @@ namespace Xamarin.Forms
             if (!IsEnabled)
                 return false;
             SetValue(IsFocusedProperty, true);
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
             return true;
-        }
-
-        public void Unfocus()
-        {
-            SetValue(IsFocusedProperty, false);
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
 
         protected void InvalidateMeasure()
@@ -404,16 +362,6 @@ namespace Xamarin.Forms
             view.TranslationX = x;
             view.TranslationY = y;
             return Task.FromResult(true);
-        }
-
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        {
-            view.Scale = scale;
-            return Task.FromResult(true);
-        }
-
-        public static void CancelAnimations(this VisualElement view)
-        {
         }
     }
 }

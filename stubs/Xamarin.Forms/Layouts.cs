@@ -10,21 +10,18 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
-        public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
-        public bool IsClippedToBounds { get => (bool)GetValue(IsClippedToBoundsProperty); set => SetValue(IsClippedToBoundsProperty, value); }
 
-        public event EventHandler LayoutChanged;
-
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
+        /// <summary>No layout pass runs here.</summary>
+        public void ForceLayout()
+        {
+        }
 
         /// <summary>Moves the child to the end of the children (drawn last, on top).</summary>
-        public void RaiseChild(View view) => Reorder(view, true);
+        public void RaiseChild(View view) => Raise(view);
 
-        public void LowerChild(View view) => Reorder(view, false);
-
-        internal virtual void Reorder(View view, bool toEnd)
+        internal virtual void Raise(View view)
         {
         }
     }
@@ -42,11 +39,11 @@ namespace Xamarin.Forms
 
         protected override IEnumerable<Element> ChildElements() => base.ChildElements().Concat(_children);
 
-        internal override void Reorder(View view, bool toEnd)
+        internal override void Raise(View view)
         {
-            int index = _children.IndexOf((T)view);
+            int index = _children.IndexOf(view as T);
             if (index >= 0)
-                _children.Move(index, toEnd ? _children.Count - 1 : 0);
+                _children.Move(index, _children.Count - 1);
         }
     }
 
@@ -100,8 +97,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(View view);
-            void AddVertical(View view);
         }
 
         sealed class GridList : ElementCollection<View>, IGridList<View>
@@ -120,10 +115,6 @@ namespace Xamarin.Forms
                 SetColumnSpan(view, Math.Max(1, right - left));
                 Add(view);
             }
-
-            public void AddHorizontal(View view) => Add(view, this.Select(GetColumn).DefaultIfEmpty(-1).Max() + 1, 0);
-
-            public void AddVertical(View view) => Add(view, 0, this.Select(GetRow).DefaultIfEmpty(-1).Max() + 1);
         }
 
         internal override ElementCollection<View> CreateChildren() => new GridList(this);

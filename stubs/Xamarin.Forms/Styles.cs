@@ -28,27 +28,22 @@ namespace Xamarin.Forms
         public Style(Type targetType) => TargetType = targetType ?? throw new ArgumentNullException(nameof(targetType));
 
         public Type TargetType { get; }
-        public Style BasedOn { get; set; }
-        public bool ApplyToDerivedTypes { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
 
-        IEnumerable<Setter> AllSetters => (BasedOn?.AllSetters ?? Enumerable.Empty<Setter>()).Concat(Setters);
-        IEnumerable<TriggerBase> AllTriggers => (BasedOn?.AllTriggers ?? Enumerable.Empty<TriggerBase>()).Concat(Triggers);
-
         internal void Apply(VisualElement target)
         {
-            foreach (var setter in AllSetters)
+            foreach (var setter in Setters)
                 setter.Apply(target, true);
-            foreach (var trigger in AllTriggers)
+            foreach (var trigger in Triggers)
                 target.Triggers.Add(trigger);
         }
 
         internal void Unapply(VisualElement target)
         {
-            foreach (var trigger in AllTriggers)
+            foreach (var trigger in Triggers)
                 target.Triggers.Remove(trigger);
-            foreach (var setter in AllSetters)
+            foreach (var setter in Setters)
                 if (setter.Value is BindingBase)
                     target.RemoveBinding(setter.Property);
         }
@@ -168,13 +163,5 @@ namespace Xamarin.Forms
             return onPlatform._hasDefault ? onPlatform._default : default(T);
         }
 #pragma warning restore 612
-    }
-
-    public class OnIdiom<T>
-    {
-        public T Phone { get; set; }
-        public T Tablet { get; set; }
-
-        public static implicit operator T(OnIdiom<T> onIdiom) => Device.Idiom == TargetIdiom.Tablet ? onIdiom.Tablet : onIdiom.Phone;
     }
 }

@@ -1,9 +1,6 @@
 // Stand-in for Xamarin.Forms value types and enums: Color, Thickness, LayoutOptions, GridLength, Rectangle, Point, Size, image and web sources.
 using System;
 using System.Globalization;
-using System.IO;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
@@ -104,8 +101,6 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
 
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
 
@@ -163,9 +158,6 @@ namespace Xamarin.Forms
 
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
-        public bool IsAbsolute => GridUnitType == GridUnitType.Absolute;
-        public bool IsAuto => GridUnitType == GridUnitType.Auto;
-        public bool IsStar => GridUnitType == GridUnitType.Star;
 
         public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
@@ -218,22 +210,6 @@ namespace Xamarin.Forms
         public override int GetHashCode() => HashCode.Combine(X, Y);
     }
 
-    public struct Size : IEquatable<Size>
-    {
-        public Size(double width, double height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public double Width { get; set; }
-        public double Height { get; set; }
-
-        public bool Equals(Size o) => Width == o.Width && Height == o.Height;
-        public override bool Equals(object obj) => obj is Size s && Equals(s);
-        public override int GetHashCode() => HashCode.Combine(Width, Height);
-    }
-
     public enum StackOrientation { Vertical, Horizontal }
     public enum ScrollOrientation { Vertical, Horizontal, Both }
     public enum ScrollToPosition { MakeVisible, Start, Center, End }
@@ -257,7 +233,6 @@ namespace Xamarin.Forms
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = t => Task.FromResult(stream()) };
 
         public static implicit operator ImageSource(string source)
             => source == null ? null : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
@@ -283,14 +258,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), null);
 
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public bool CachingEnabled { get; set; } = true;
 
         public override string ToString() => Uri?.ToString();
-    }
-
-    public sealed class StreamImageSource : ImageSource
-    {
-        public Func<CancellationToken, Task<Stream>> Stream { get; set; }
     }
 
     [TypeConverter(typeof(WebViewSourceTypeConverter))]

@@ -282,24 +282,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(SearchBar), null, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((SearchBar)b).TextChanged?.Invoke(b, new TextChangedEventArgs((string)o, (string)n)));
         public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(SearchBar), null);
-        public static readonly BindableProperty SearchCommandProperty = BindableProperty.Create(nameof(SearchCommand), typeof(ICommand), typeof(SearchBar), null);
-        public static readonly BindableProperty SearchCommandParameterProperty = BindableProperty.Create(nameof(SearchCommandParameter), typeof(object), typeof(SearchBar), null);
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler SearchButtonPressed;
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public string Placeholder { get => (string)GetValue(PlaceholderProperty); set => SetValue(PlaceholderProperty, value); }
-        public ICommand SearchCommand { get => (ICommand)GetValue(SearchCommandProperty); set => SetValue(SearchCommandProperty, value); }
-        public object SearchCommandParameter { get => GetValue(SearchCommandParameterProperty); set => SetValue(SearchCommandParameterProperty, value); }
-
-        public void OnSearchButtonPressed()
-        {
-            var command = SearchCommand;
-            if (command != null && command.CanExecute(SearchCommandParameter))
-                command.Execute(SearchCommandParameter);
-            SearchButtonPressed?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public enum WebNavigationEvent { Back = 1, Forward = 2, NewPage = 3, Refresh = 4 }
@@ -428,42 +415,20 @@ namespace Xamarin.Forms
     {
     }
 
-    public class ElementTemplate
+    /// <summary>Deferred content: each CreateContent() builds a new copy.</summary>
+    public class DataTemplate
     {
         readonly Func<object> _create;
 
-        internal ElementTemplate(Func<object> create) => _create = create;
+        public DataTemplate(Type type) => _create = () => Activator.CreateInstance(type);
 
-        public object CreateContent() => _create?.Invoke();
-    }
+        public DataTemplate(Func<object> loadTemplate) => _create = loadTemplate;
 
-    public class DataTemplate : ElementTemplate
-    {
-        public DataTemplate() : base(null)
-        {
-        }
-
-        public DataTemplate(Type type) : base(() => Activator.CreateInstance(type))
-        {
-        }
-
-        public DataTemplate(Func<object> loadTemplate) : base(loadTemplate)
-        {
-        }
-    }
-
-    public abstract class DataTemplateSelector : DataTemplate
-    {
-        public DataTemplate SelectTemplate(object item, BindableObject container) => OnSelectTemplate(item, container);
-
-        protected abstract DataTemplate OnSelectTemplate(object item, BindableObject container);
+        public object CreateContent() => _create();
     }
 
     public abstract class Cell : Element
     {
-        public event EventHandler Tapped;
-
-        protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
     }
 
     [ContentProperty("View")]
@@ -503,11 +468,9 @@ namespace Xamarin.Forms
     {
         public ItemTappedEventArgs(object group, object item)
         {
-            Group = group;
             Item = item;
         }
 
-        public object Group { get; }
         public object Item { get; }
     }
 
@@ -557,8 +520,7 @@ namespace Xamarin.Forms
             _cells.Clear();
             foreach (var item in ItemsSource ?? new object[0])
             {
-                var template = ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, this) : ItemTemplate;
-                var content = template?.CreateContent();
+                var content = ItemTemplate?.CreateContent();
                 var cell = content as Cell ?? (content is View view ? new ViewCell { View = view } : new TextCell { Text = item?.ToString() });
                 cell.BindingContext = item;
                 _cells.Add(cell);
@@ -566,11 +528,10 @@ namespace Xamarin.Forms
             }
         }
 
-        /// <summary>Stand-in hook: a row tap: the cell's Tapped, SelectedItem (ItemSelected when it changes), then ItemTapped.</summary>
+        /// <summary>Stand-in hook: a row tap: SelectedItem (ItemSelected when it changes), then ItemTapped.</summary>
         public void NotifyRowTapped(int index)
         {
             var cell = _cells[index];
-            cell.OnTapped();
             SelectedItem = cell.BindingContext;
             ItemTapped?.Invoke(this, new ItemTappedEventArgs(null, cell.BindingContext));
         }

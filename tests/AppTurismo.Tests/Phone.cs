@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using AndroidHost;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AppTurismo.Tests
+{
+    /// <summary>The app started through the head's MainActivity on the host, against a server stand-in on a free port.</summary>
+    public sealed class Phone : IDisposable
+    {
+        public readonly int Port = FreePort();
+        public CytaNiaServer.Server Server;
+        public readonly Host Host = new Host();
+        public string Screen;
+
+        public Phone(bool serverUp = true)
+        {
+            Environment.SetEnvironmentVariable("CYTANIA_SERVER_URL", "http://127.0.0.1:" + Port + "/");
+            if (serverUp)
+                StartServer();
+            Screen = Host.Start();
+        }
+
+        public void StartServer() => Server = CytaNiaServer.Server.Start(Port, Path.Combine(AppContext.BaseDirectory, "data"));
+
+        public string Send(string line) => Screen = Host.Send(line);
+
+        public void Dispose() => Server?.Dispose();
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
