@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Java.Lang/Java.Util/Android.Runtime bindings: the Java object base, exceptions and casts the head uses.
 using System;
+using System.Linq;
 
 namespace Java.Lang
 {
@@ -56,7 +57,7 @@ namespace Java.Lang
 
 namespace Java.Util
 {
-    /// <summary>The device's locale: APPTURISMO_LANGUAGE (e.g. "it" or "it_IT") when set, else the machine's culture.</summary>
+    /// <summary>The device's locale: APPTURISMO_LANGUAGE (e.g. "it" or "it_IT") when set, else the machine's culture, else it_IT.</summary>
     public sealed class Locale : Java.Lang.Object
     {
         readonly string tag;
@@ -66,8 +67,8 @@ namespace Java.Util
             this.tag = tag;
         }
 
-        public static Locale Default { get; } = new Locale(Environment.GetEnvironmentVariable("APPTURISMO_LANGUAGE") is string s && s.Length > 0
-            ? s.Replace('-', '_') : System.Globalization.CultureInfo.CurrentUICulture.Name.Replace('-', '_'));
+        public static Locale Default { get; } = new Locale(new[] { Environment.GetEnvironmentVariable("APPTURISMO_LANGUAGE"),
+            System.Globalization.CultureInfo.CurrentUICulture.Name, "it_IT" }.First(s => !string.IsNullOrEmpty(s)).Replace('-', '_'));
 
         public string Language => tag.Split('_')[0].ToLowerInvariant();
 

@@ -14,8 +14,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         /// <summary>Scans the activity's assembly, the app assemblies it references and those of theirs that carry [assembly: Dependency].</summary>
         public static void Init(Context activity, Bundle bundle)
         {
@@ -28,7 +26,6 @@ namespace Xamarin.Forms
                 assemblies.AddRange(References(app).Where(a => a.GetCustomAttributesData().Any(d => d.AttributeType.Name == "DependencyAttribute")));
             }
             DependencyService.Initialize(assemblies.Distinct().ToArray());
-            IsInitialized = true;
         }
 
         static IEnumerable<Assembly> References(Assembly assembly) => assembly.GetReferencedAssemblies()
