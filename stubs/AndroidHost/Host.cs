@@ -27,6 +27,8 @@ namespace AndroidHost
     {
         readonly List<(string Text, TaskCompletionSource<bool> Answer)> alerts = new List<(string, TaskCompletionSource<bool>)>();
         FormsAppCompatActivity activity;
+        Page shown;
+        string snapshot;
 
         /// <summary>True once the activity finished (back on the first page).</summary>
         public bool Finished => activity?.IsFinishing == true;
@@ -97,6 +99,8 @@ namespace AndroidHost
         // Runs the queue until it stays empty ~300 ms (at most 10 s), giving new elements their renderers as it goes.
         void Settle(bool wait)
         {
+            shown = null;
+            snapshot = "";
             var total = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < 10000)
@@ -106,6 +110,14 @@ namespace AndroidHost
                     Guard(PlatformHooks.RunPending);
                     Guard(() => activity?.SyncRenderers());
                     quiet.Restart();
+                    // A page that was shown on the way (the loading page while the data loads) is printed as it goes.
+                    var page = Root == null ? null : Current(Root);
+                    if (wait && page != shown && page != null)
+                    {
+                        Console.Write(snapshot);
+                        shown = page;
+                        snapshot = Screen();
+                    }
                 }
                 else if (!wait || quiet.ElapsedMilliseconds >= 300)
                 {
@@ -320,7 +332,7 @@ namespace AndroidHost
         {
             var sb = new StringBuilder();
             var page = Root == null ? null : Current(Root);
-            sb.AppendLine("== " + page?.Title + " ==");
+            sb.AppendLine($"== {page?.Title} ({page?.GetType().Name}) ==");
             var items = Toolbar().Select(i => Texts(i).FirstOrDefault()).ToList();
             if (items.Count > 0)
                 sb.AppendLine("[toolbar] " + string.Join(" | ", items));
