@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.App/Content/OS/Net/Util: the activity lifecycle and the device's context, assets and screen.
+// Stand-in for Mono.Android's Android.App/Content/OS/Net/Util: the activity lifecycle, its intents and the device's context, assets and screen.
 using System;
 using System.IO;
 using Android.Content;
@@ -14,6 +14,7 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; } = ScreenOrientation.Unspecified;
+        public LaunchMode LaunchMode { get; set; }
     }
 
     public class Application : Context
@@ -25,6 +26,7 @@ namespace Android.App
     {
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
         public bool IsFinishing { get; private set; }
+        public Intent Intent { get; set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -43,6 +45,10 @@ namespace Android.App
         }
 
         protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnNewIntent(Intent intent)
         {
         }
 
@@ -65,6 +71,7 @@ namespace Android.App
             OnCreate(savedInstanceState);
         }
 
+        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         public void PerformStart() => OnStart();
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();
@@ -85,6 +92,22 @@ namespace Android.Content
         public Res.Resources Resources { get; } = new Res.Resources();
 
         public Java.Lang.Object GetSystemService(string name) => name == "window" ? new Android.Views.WindowManager() : null;
+    }
+}
+
+namespace Android.Content
+{
+    public class Intent : Java.Lang.Object
+    {
+        readonly System.Collections.Generic.Dictionary<string, string> extras = new System.Collections.Generic.Dictionary<string, string>();
+
+        public Intent PutExtra(string name, string value)
+        {
+            extras[name] = value;
+            return this;
+        }
+
+        public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
     }
 }
 
@@ -137,6 +160,12 @@ namespace Android.Content.PM
         Portrait = 1,
         Sensor = 4,
         SensorPortrait = 7
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1
     }
 
     [Flags]

@@ -57,7 +57,7 @@ namespace Java.Lang
 
 namespace Java.Util
 {
-    /// <summary>The device's locale: APPTURISMO_LANGUAGE (e.g. "it" or "it_IT") when set, else the machine's culture, else it_IT.</summary>
+    /// <summary>The device's locale, read when asked (a phone's language can change): APPTURISMO_LANGUAGE (e.g. "it" or "it_IT") when set, else the machine's culture, else it_IT.</summary>
     public sealed class Locale : Java.Lang.Object
     {
         readonly string tag;
@@ -67,7 +67,7 @@ namespace Java.Util
             this.tag = tag;
         }
 
-        public static Locale Default { get; } = new Locale(new[] { Environment.GetEnvironmentVariable("APPTURISMO_LANGUAGE"),
+        public static Locale Default => new Locale(new[] { Environment.GetEnvironmentVariable("APPTURISMO_LANGUAGE"),
             System.Globalization.CultureInfo.CurrentUICulture.Name, "it_IT" }.First(s => !string.IsNullOrEmpty(s)).Replace('-', '_'));
 
         public string Language => tag.Split('_')[0].ToLowerInvariant();

@@ -1,13 +1,15 @@
 // Stand-in for the Android device: launches the head's MainLauncher activity, runs the main-thread queue, prints the screen
-// as text and turns typed lines into touches, keys and sensor readings (tap, touch, type, back, alert, menu, pin, scan, beacon).
+// as text and turns typed lines into touches, keys and sensor readings (tap, touch, type, back, alert, menu, pin, scan, beacon, notification).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using AppTurismo.Droid.Services;
@@ -20,6 +22,7 @@ using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Net.Mobile.Forms;
+using Switch = Xamarin.Forms.Switch;
 
 namespace AndroidHost
 {
@@ -45,6 +48,8 @@ namespace AndroidHost
             };
             var type = Assembly.Load("AppTurismo.Droid").GetTypes().First(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true);
             activity = (FormsAppCompatActivity)Activator.CreateInstance(type);
+            // the launch intent; APPTURISMO_NOTIFICATION=ZONE stands for a start from a tapped beacon notification
+            activity.Intent = Notification(Environment.GetEnvironmentVariable("APPTURISMO_NOTIFICATION"));
             activity.PerformCreate(null);
             activity.PerformStart();
             activity.PerformResume();
@@ -105,6 +110,7 @@ namespace AndroidHost
             var quiet = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < 10000)
             {
+                Guard(LayOut);
                 if (PlatformHooks.HasPending)
                 {
                     Guard(PlatformHooks.RunPending);
@@ -131,6 +137,17 @@ namespace AndroidHost
             Guard(() => activity?.SyncRenderers());
         }
 
+        // The window gives each view it shows a size once (no layout maths: a view not sized yet gets the screen's, in dp),
+        // as the renderers' layout pass does on a phone; controls that wait for their Width (the sent profiles list) go on.
+        void LayOut()
+        {
+            var metrics = activity?.Resources.DisplayMetrics;
+            if (metrics == null)
+                return;
+            foreach (var view in Shown().OfType<VisualElement>().Where(v => v.Width < 0).ToList())
+                view.Layout(new Rectangle(0, 0, metrics.WidthPixels / metrics.Density, metrics.HeightPixels / metrics.Density));
+        }
+
         void Execute(string line)
         {
             var parts = line.Split(' ', 2);
@@ -148,12 +165,16 @@ namespace AndroidHost
                     Tap(arg);
                     break;
                 case "touch":
-                    var point = args.Length == 3 ? (X: double.Parse(args[1], CultureInfo.InvariantCulture), Y: double.Parse(args[2], CultureInfo.InvariantCulture)) : (0, 0);
-                    switch (Named(args.FirstOrDefault()))
+                    // NAME X Y: a tap at a point; NAME X Y X2 Y2: a drag from the point to the second one (a canvas without x:Name is "canvas")
+                    var point = args.Length >= 3 ? (X: double.Parse(args[1], CultureInfo.InvariantCulture), Y: double.Parse(args[2], CultureInfo.InvariantCulture)) : (0, 0);
+                    switch (Named(args.FirstOrDefault()) ?? Shown().OfType<SKCanvasView>().FirstOrDefault(c => CanvasName(c) == args.FirstOrDefault()))
                     {
                         case SKCanvasView canvas:
+                            var to = args.Length == 5 ? new SKPoint(float.Parse(args[3], CultureInfo.InvariantCulture), float.Parse(args[4], CultureInfo.InvariantCulture)) : new SKPoint((float)point.X, (float)point.Y);
                             canvas.SendTouch(SKTouchAction.Pressed, new SKPoint((float)point.X, (float)point.Y));
-                            canvas.SendTouch(SKTouchAction.Released, new SKPoint((float)point.X, (float)point.Y));
+                            if (args.Length == 5)
+                                canvas.SendTouch(SKTouchAction.Moved, to);
+                            canvas.SendTouch(SKTouchAction.Released, to);
                             break;
                         case NControlView control:
                             Touch(control, point.X, point.Y);
@@ -164,12 +185,30 @@ namespace AndroidHost
                     }
                     break;
                 case "type":
-                    var name = args.FirstOrDefault();
-                    var text = arg.Length > (name?.Length ?? 0) ? arg.Substring(name.Length).Trim() : "";
-                    if ((Named(name) ?? Shown().FirstOrDefault(e => (e as SearchBar)?.Placeholder == name)) is SearchBar search)
-                        search.Text = text;
-                    else
-                        Console.WriteLine("[no search bar] " + name);
+                    // NAME: an x:Name, a search bar's placeholder or a picker's title (the longest that matches; it may hold spaces)
+                    var words = arg.Split(' ');
+                    var typed = Enumerable.Range(1, words.Length).Reverse().Select(n => (Name: string.Join(" ", words.Take(n)), Text: string.Join(" ", words.Skip(n)).Trim()))
+                        .Select(t => (View: Named(t.Name) ?? Shown().FirstOrDefault(e => (e as SearchBar)?.Placeholder == t.Name || (e as Picker)?.Title == t.Name), t.Text))
+                        .FirstOrDefault(t => t.View is SearchBar || t.View is Picker || t.View is Slider);
+                    switch (typed.View)
+                    {
+                        case SearchBar search:
+                            search.Text = typed.Text;
+                            break;
+                        case Picker picker when typed.Text == "" || picker.Items.Contains(typed.Text):
+                            picker.SelectedIndex = picker.Items.IndexOf(typed.Text);
+                            break;
+                        case Slider slider:
+                            // a drag of its seek bar: the renderer hears the touch start and stop around the new value
+                            var drag = Platform.GetRenderer(slider) as Android.Widget.SeekBar.IOnSeekBarChangeListener;
+                            drag?.OnStartTrackingTouch((drag as SliderRenderer).Control);
+                            slider.Value = double.Parse(typed.Text, CultureInfo.InvariantCulture);
+                            drag?.OnStopTrackingTouch((drag as SliderRenderer).Control);
+                            break;
+                        default:
+                            Console.WriteLine("[no search bar, picker item or slider] " + arg);
+                            break;
+                    }
                     break;
                 case "back":
                     activity.OnBackPressed();
@@ -205,6 +244,19 @@ namespace AndroidHost
                     var scanner = Shown().OfType<ZXingScannerView>().FirstOrDefault();
                     Console.WriteLine("[scan] " + (scanner == null ? "no camera open" : scanner.ScanFile(arg) ?? "no code read"));
                     break;
+                case "link":
+                    if (Shown().OfType<WebView>().FirstOrDefault() is WebView web)
+                    {
+                        var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = arg }, arg);
+                        web.SendNavigating(navigating);
+                        Console.WriteLine(navigating.Cancel ? "[link cancelled] " + arg : "[web loads] " + arg);
+                    }
+                    else
+                        Console.WriteLine("[no web view]");
+                    break;
+                case "notification":
+                    activity.PerformNewIntent(Notification(arg));
+                    break;
                 case "beacon":
                     if (arg == "none")
                         NativeEstimoteBeaconsManager.ReportBeacon(null, 0, 0);
@@ -212,7 +264,7 @@ namespace AndroidHost
                         NativeEstimoteBeaconsManager.ReportBeacon(args[0], ushort.Parse(args[1]), ushort.Parse(args[2]));
                     break;
                 default:
-                    Console.WriteLine("[commands] tap TEXT | touch NAME X Y | type NAME TEXT | back | alert ok|cancel | menu | pin LABEL | scan FILE | beacon UUID MAJOR MINOR | beacon none | quit");
+                    Console.WriteLine("[commands] tap TEXT | touch NAME X Y | type NAME TEXT | back | alert ok|cancel | menu | pin LABEL | scan FILE | link URL | beacon UUID MAJOR MINOR | beacon none | notification ZONE | quit");
                     break;
             }
         }
@@ -225,6 +277,12 @@ namespace AndroidHost
                 .Concat(candidates.Where(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)));
             foreach (var match in matches)
             {
+                // A carousel shows one item at a time: the user swipes to the item before tapping it.
+                for (var e = match; e?.Parent != null; e = e.Parent)
+                {
+                    if (e.Parent is CarouselView carousel)
+                        carousel.Position = carousel.ItemsSource.Cast<object>().ToList().IndexOf(e.BindingContext);
+                }
                 for (var e = match; e != null; e = e.Parent)
                 {
                     switch (e)
@@ -243,6 +301,11 @@ namespace AndroidHost
                             return;
                         case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap:
                             tap.SendTapped(view);
+                            return;
+                        case Layout<View> row when row.Children.OfType<Switch>().Count() == 1:
+                            // the switch of the row that the text labels
+                            var toggle = row.Children.OfType<Switch>().First();
+                            toggle.IsToggled = !toggle.IsToggled;
                             return;
                     }
                 }
@@ -347,11 +410,17 @@ namespace AndroidHost
                 {
                     Button b => $"[{b.Text}]",
                     SearchBar s => $"<{s.Placeholder}: {s.Text}>" + (NameOf(s) is string n ? $" ({n})" : ""),
+                    Picker p => $"<{p.Title}: {(p.SelectedIndex >= 0 ? p.Items[p.SelectedIndex] : "")}>",
+                    Slider sl => $"(slider {sl.Minimum.ToString(CultureInfo.InvariantCulture)}-{sl.Maximum.ToString(CultureInfo.InvariantCulture)}: {sl.Value.ToString(CultureInfo.InvariantCulture)})" + (NameOf(sl) is string sn ? $" ({sn})" : ""),
+                    Switch sw => sw.IsToggled ? "(switch on)" : "(switch off)",
                     Image or CachedImage => "(image " + Texts(e).FirstOrDefault() + ")",
-                    Map m => string.Join("\n", m.Pins.Where(p => p.IsVisible).Select(p => "(pin " + p.Label + (p == m.SelectedPin ? " *selected*" : "") + ")")),
+                    Map m => string.Join("\n", new[] { m.VisibleRegion == null ? null : "(map centred on " + At(m.VisibleRegion.Center) + ")", m.IsShowingUser ? "(my location)" : null }
+                        .Concat(m.Pins.Where(p => p.IsVisible).Select(p => "(pin " + p.Label + (p == m.SelectedPin ? " *selected*" : "") + ") " + At(p.Position))).Where(l => l != null)),
+                    WebView w when w.Source is HtmlWebViewSource h => "(web page)" + Html(h.Html),
                     WebView w => "(web " + ((w.Source as UrlWebViewSource)?.Url ?? w.Source?.GetType().Name) + ")",
                     SKCanvasView c => Canvas(c),
                     ZXingScannerView => "(camera)",
+                    AppTurismo.Controls.CarouselIndicators ci => "(indicators " + string.Concat((ci.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).Select((_, i) => i == ci.Position ? "●" : "○")) + ")",
                     _ => string.Join(" / ", Texts(e))
                 };
                 if (!string.IsNullOrWhiteSpace(line))
@@ -362,9 +431,28 @@ namespace AndroidHost
             return sb.ToString();
         }
 
+        // An HTML page as text: its images, its links as "[text -> url]", a line per block.
+        static string Html(string html)
+        {
+            var text = Regex.Replace(html ?? "", @"<(head|style|script)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<img\b[^>]*?src=""([^""]*)""[^>]*>", "\n(image $1)\n", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"<a\b[^>]*?href=""([^""]*)""[^>]*>(.*?)</a>", "[$2 -> $1]", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"</?(div|p|br|li|h\d)\b[^>]*>", "\n", RegexOptions.IgnoreCase);
+            text = WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", ""));
+            return "\n" + string.Join("\n", text.Split('\n').Select(l => Regex.Replace(l, @"\s+", " ").Trim()).Where(l => l.Length > 0));
+        }
+
+        static string At(Position p) => p.Latitude.ToString("0.0000", CultureInfo.InvariantCulture) + "," + p.Longitude.ToString("0.0000", CultureInfo.InvariantCulture);
+
+        // The intent a tapped notification of the beacon zone sends to the head's activity (none: a plain launch).
+        static Android.Content.Intent Notification(string zone) =>
+            string.IsNullOrEmpty(zone) ? new Android.Content.Intent() : new Android.Content.Intent().PutExtra(AppTurismo.Droid.MainActivity.NotificationZoneExtra, zone);
+
+        static string CanvasName(SKCanvasView canvas) => NameOf(canvas) ?? "canvas";
+
         static string Canvas(SKCanvasView canvas)
         {
-            var name = NameOf(canvas) ?? "canvas";
+            var name = CanvasName(canvas);
             var path = Path.Combine(Path.GetTempPath(), "appturismo-" + name + ".png");
             canvas.SavePng(path);
             return $"(canvas {name}: {path})";

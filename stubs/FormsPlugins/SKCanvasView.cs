@@ -1,4 +1,4 @@
-// Stand-in for SkiaSharp.Views.Forms: SKCanvasView paints onto a real SkiaSharp surface of its size (400x400 before layout); touches come from the host.
+// Stand-in for SkiaSharp.Views.Forms: SKCanvasView paints onto a real SkiaSharp surface of its size (400x400 before layout; again when its size changes); touches come from the host.
 using System;
 using System.IO;
 using SkiaSharp;
@@ -45,6 +45,12 @@ namespace SkiaSharp.Views.Forms
             BindableProperty.Create(nameof(EnableTouchEvents), typeof(bool), typeof(SKCanvasView), false);
 
         bool paintQueued;
+
+        public SKCanvasView()
+        {
+            // the renderer repaints the surface at its new size
+            SizeChanged += (sender, e) => InvalidateSurface();
+        }
 
         public bool EnableTouchEvents
         {

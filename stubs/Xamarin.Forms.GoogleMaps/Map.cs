@@ -195,7 +195,10 @@ namespace Xamarin.Forms.GoogleMaps
             OnPropertyChanged(nameof(VisibleRegion));
         }
 
-        /// <summary>Stand-in only: the user taps a visible pin; unless a handler marks it handled, the pin becomes selected.</summary>
+        /// <summary>
+        /// Stand-in only: the user taps a visible pin; unless a handler marks it handled, the map does what Google Maps does
+        /// on a marker click: the pin becomes selected and the camera moves onto it.
+        /// </summary>
         public void SendPinClicked(Pin pin)
         {
             if (pin == null || !pin.IsVisible || !pins.Contains(pin))
@@ -203,7 +206,10 @@ namespace Xamarin.Forms.GoogleMaps
             var args = new PinClickedEventArgs(pin);
             PinClicked?.Invoke(this, args);
             if (!args.Handled)
+            {
                 SelectedPin = pin;
+                MoveToRegion(MapSpan.FromCenterAndRadius(pin.Position, VisibleRegion?.Radius ?? Distance.FromKilometers(1)));
+            }
         }
 
         /// <summary>Stand-in only: the user taps the info window of a pin.</summary>

@@ -328,7 +328,11 @@ namespace Xamarin.Forms
         /// <summary>Scripts passed to Eval, in order (no page runs them).</summary>
         public IReadOnlyList<string> EvaluatedScripts => _scripts;
 
-        public void Eval(string script) => _scripts.Add(script);
+        public void Eval(string script)
+        {
+            _scripts.Add(script);
+            Console.WriteLine("[eval] " + script);
+        }
 
         /// <summary>Stand-in hook: the page is about to follow a link (the host's "tap link"); raises Navigating.</summary>
         public void SendNavigating(WebNavigatingEventArgs args) => Navigating?.Invoke(this, args);

@@ -84,6 +84,8 @@ namespace AppTurismo.Controls
         {
             lock (timeLock)
             {
+                if (lastPosition != null && lastPosition.current.TotalMilliseconds == current && lastPosition.total.TotalMilliseconds == duration)
+                    return;
                 lastPosition = new VideoPlayerPosition(TimeSpan.FromMilliseconds(current), TimeSpan.FromMilliseconds(duration));
                 if (timePending)
                     return;

@@ -133,8 +133,6 @@ namespace AppTurismo.ViewModels
                     Title = element.Title;
                 Subtitle = element.Subtitle;
                 Icon = element.Icon;
-
-                LogToAnalytics();
             }
             else
             {
@@ -155,6 +153,7 @@ namespace AppTurismo.ViewModels
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     SetElement(element);
+                    LogToAnalytics();
                 });
                 IsLoading = false;
             }

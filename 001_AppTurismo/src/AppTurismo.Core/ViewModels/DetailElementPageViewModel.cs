@@ -9,6 +9,7 @@ namespace AppTurismo.ViewModels
     using AppTurismo.Model.Elements;
     using Plugin.ExternalMaps;
     using AppTurismo.Managers;
+    using AppTurismo.Utility;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -165,7 +166,7 @@ namespace AppTurismo.ViewModels
 
             WebViewSource = new HtmlWebViewSource
             {
-                Html = "",
+                Html = HtmlGenerator.GenerateHtmlContent(detail),
                 BaseUrl = DependencyService.Get<IBaseUrl>().Get()
             };
 

@@ -44,6 +44,7 @@ namespace AppTurismo.ServerAdapters
         const string TAG_SENSORIAL_PROFILE = "profili";
         const string FILTER_ID_CATEGORY = "categoria";
         const string FILTER_ID_TOWN = "comune";
+        const string FILTER_ID_TAG = "tag";
         const string ICON_SHUTTLE = "pin_navetta.png";
 
         // POI groups of a town (CytaNiaPoiExtraCategorie) and their titles
@@ -327,6 +328,9 @@ namespace AppTurismo.ServerAdapters
             }
             listEvents.AddFilter(townFilter);
 
+            // kind filter, from the events' tags
+            ListElementFilter tagFilter = new ListElementFilter(FILTER_ID_TAG, "TIPOLOGIA", "Seleziona la tipologia", ListElementFilter.FilterDisplayType.DropDown, true);
+
             foreach (CytaNiaEvento ev in events)
             {
                 BaseElement evItem = new BaseElement()
@@ -341,8 +345,14 @@ namespace AppTurismo.ServerAdapters
                     Aspect = GetAspect(COLOR_EVENTS)
                 };
                 evItem.AddFilterMatch(FILTER_ID_TOWN, ev.Comune);
+                foreach (string tag in ev.Tags ?? new List<string>())
+                {
+                    tagFilter.AddOption(tag);
+                    evItem.AddFilterMatch(FILTER_ID_TAG, tag);
+                }
                 listEvents.ChildElements.Add(evItem);
             }
+            listEvents.AddFilter(tagFilter);
             return new ServerResponse(listEvents);
         }
 
