@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Media.MediaPlayer: a device that plays nothing but walks the real states and listener
-// order: SetDataSource, PrepareAsync -> OnPrepared (a readable file, 2 s long) or, unreadable, OnCompletion at once
-// (an error with no error listener); Start -> OnCompletion when the 2 s have played. Listeners run on the creating thread's queue.
+// order: SetDataSource, PrepareAsync -> OnPrepared (a readable file, 5 s long) or, unreadable, OnCompletion at once
+// (an error with no error listener); Start -> OnCompletion when the 5 s have played. Listeners run on the creating thread's queue.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -12,7 +12,7 @@ namespace Android.Media
 {
     public class MediaPlayer : Java.Lang.Object
     {
-        const int FileLength = 2000;
+        const int FileLength = 5000;
         static readonly HttpClient Http = new HttpClient();
 
         readonly SynchronizationContext looper = SynchronizationContext.Current ?? PlatformHooks.MainContext;
@@ -25,7 +25,8 @@ namespace Android.Media
 
         public bool IsPlaying => state == "Started";
         public int Duration => Check() && duration > 0 ? duration : 0;
-        public int CurrentPosition => Check() && IsPlaying ? (int)Math.Min(duration, position + Environment.TickCount64 - startedAt) : position;
+        // The device reports its position in whole seconds while playing.
+        public int CurrentPosition => Check() && IsPlaying ? (int)Math.Min(duration, position + (Environment.TickCount64 - startedAt) / 1000 * 1000) : position;
         public int VideoWidth => 0;
         public int VideoHeight => 0;
 

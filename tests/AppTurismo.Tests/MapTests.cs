@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using AppTurismo.Controls;
 using AppTurismo.Managers;
 using AppTurismo.Model.Elements;
 using AppTurismo.ViewModels;
@@ -63,6 +65,7 @@ namespace AppTurismo.Tests
             Assert.Contains("(pin Duomo di Fermo *selected*) 43.1611,13.7197", phone.Screen);
             Assert.Contains("(map centred on 43.1611,13.7197)", phone.Screen);
             Assert.Equal("Duomo di Fermo", vm.SelectedElement.Title);
+            Assert.Same(vm.SelectedElement, Descendants(page).OfType<MapElementButtonsList>().Single().SelectedElement);
 
             phone.Send("tap Chiesa di San Giorgio");
             Assert.Contains("(pin Chiesa di San Giorgio *selected*)", phone.Screen);
@@ -112,6 +115,8 @@ namespace AppTurismo.Tests
 
         // The action bar's items on the last screen printed.
         static string Toolbar(string screen) => screen.Split('\n').Reverse().TakeWhile(l => !l.StartsWith("== ")).LastOrDefault(l => l.StartsWith("[toolbar]")) ?? "";
+
+        static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         // Sends the line, then waits for the page it opens (the replies may come after the screen printed).
         static T Open<T>(Phone phone, string line) where T : Page
@@ -225,7 +230,7 @@ namespace AppTurismo.Tests
                 Open<ListElementPage>(phone, "tap Gli itinerari");
                 Open<MapElementPage>(phone, "tap Dal mare al colle");
                 Assert.Equal(gps != null, MyMap.IsShowingUser);
-                Assert.Equal(gps != null, phone.Screen.Contains("(my location)"));
+                Assert.Equal(gps != null, phone.Screen.Contains("(my location " + gps + ")"));
                 Assert.Contains("(pin Il porto)", phone.Screen);
                 Assert.Contains("(pin Duomo di Fermo *selected*)", phone.Send("pin Duomo di Fermo"));
             }

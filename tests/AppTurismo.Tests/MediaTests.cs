@@ -14,15 +14,18 @@ namespace AppTurismo.Tests
         {
             using var phone = new Phone();
 
-            // the packaged video (2 s on the player stand-in) plays to its end on its own: the play button shows again
+            // the packaged video (5 s on the player stand-in) plays: the pause button shows, and pauses it
             var screen = phone.Send("tap Il video");
             Assert.Contains("(VideoElementPage)", screen);
-            Assert.Contains("(slider 0-2000: 2000) (TimelineSlider)", screen);
-            Assert.Contains("(image media_play.png)", screen);
-            Assert.DoesNotContain("media_pause.png", screen);
+            Assert.Contains("(image media_pause.png)", screen);
+            Assert.Contains("(image media_play.png)", phone.Send("tap media_pause.png"));
 
-            Assert.Contains("(slider 0-2000: 500) (TimelineSlider)", phone.Send("type TimelineSlider 500"));
-            Assert.Contains("(slider 0-2000: 2000) (TimelineSlider)", phone.Send("tap media_play.png"));
+            Assert.Contains("(slider 0-5000: 2500) (TimelineSlider)", phone.Send("type TimelineSlider 2500"));
+            Assert.Contains("(image media_pause.png)", phone.Send("tap media_play.png"));
+            System.Threading.Thread.Sleep(3000);
+            screen = phone.Send("");
+            Assert.Contains("(slider 0-5000: 5000) (TimelineSlider)", screen);
+            Assert.Contains("(image media_play.png)", screen);
             Assert.Contains("(HomeElementPage)", phone.Send("back"));
         }
 
