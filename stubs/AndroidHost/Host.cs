@@ -264,7 +264,7 @@ namespace AndroidHost
                         NativeEstimoteBeaconsManager.ReportBeacon(args[0], ushort.Parse(args[1]), ushort.Parse(args[2]));
                     break;
                 default:
-                    Console.WriteLine("[commands] tap TEXT | touch NAME X Y | type NAME TEXT | back | alert ok|cancel | menu | pin LABEL | scan FILE | link URL | beacon UUID MAJOR MINOR | beacon none | notification ZONE | quit");
+                    Console.WriteLine("[commands] tap TEXT | touch NAME X Y [X2 Y2] | type NAME TEXT | back | alert ok|cancel | menu | pin LABEL | scan FILE | link URL | beacon UUID MAJOR MINOR | beacon none | notification ZONE | quit");
                     break;
             }
         }

@@ -205,6 +205,7 @@ namespace AppTurismo.Tests
                 using var phone = new Phone();
                 Opened(phone, "", "Benvenuti in piazza");
                 Assert.IsType<HomeElementPage>(Navigation.Navigation.NavigationStack[0]);
+                Assert.Equal(2, Navigation.Navigation.NavigationStack.Count);
 
                 phone.Send("back");
                 Assert.IsType<HomeElementPage>(Navigation.CurrentPage);
