@@ -77,6 +77,8 @@ namespace AndroidHost
             try
             {
                 Settle(false);
+                shown = Root == null ? null : Current(Root);
+                snapshot = "";
                 Guard(action);
                 Settle(true);
                 Console.Write(Screen());
@@ -104,8 +106,6 @@ namespace AndroidHost
         // Runs the queue until it stays empty ~300 ms (at most 10 s), giving new elements their renderers as it goes.
         void Settle(bool wait)
         {
-            shown = null;
-            snapshot = "";
             var total = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             while (total.ElapsedMilliseconds < 10000)
