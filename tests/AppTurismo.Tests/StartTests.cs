@@ -33,6 +33,8 @@ namespace AppTurismo.Tests
             var nav = (NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail;
             Assert.IsType<ListElementPage>(nav.CurrentPage);
             Assert.Contains("- row 1", phone.Screen);
+            Assert.Contains("(DetailWithGalleryElementPage)", phone.Send("tap Festa del Mare"));
+            Assert.Contains("(ListElementPage)", phone.Send("back"));
         }
     }
 }
