@@ -1,6 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Internals;
-
-namespace AppTurismo.Controls
-{
-}
