@@ -91,6 +91,8 @@ namespace Android.Content
 
         public Res.Resources Resources { get; } = new Res.Resources();
 
+        public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
+
         public Java.Lang.Object GetSystemService(string name) => name == "window" ? new Android.Views.WindowManager() : null;
     }
 }
@@ -99,7 +101,23 @@ namespace Android.Content
 {
     public class Intent : Java.Lang.Object
     {
+        public const string ActionView = "android.intent.action.VIEW";
+
         readonly System.Collections.Generic.Dictionary<string, string> extras = new System.Collections.Generic.Dictionary<string, string>();
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Data = uri;
+        }
+
+        public Android.Net.Uri Data { get; }
+
+        /// <summary>The installed app that handles the intent's data, or null.</summary>
+        public string ResolveActivity(PM.PackageManager packageManager) => packageManager.AppFor(Data?.Scheme);
 
         public Intent PutExtra(string name, string value)
         {
@@ -108,6 +126,22 @@ namespace Android.Content
         }
 
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
+    }
+}
+
+namespace Android.Content.PM
+{
+    /// <summary>The apps installed on the device: a browser, the phone, a mail app and a maps app.</summary>
+    public sealed class PackageManager : Java.Lang.Object
+    {
+        internal string AppFor(string scheme) => scheme?.ToLowerInvariant() switch
+        {
+            "http" or "https" => "com.android.browser",
+            "tel" => "com.android.dialer",
+            "mailto" => "com.android.email",
+            "geo" => "com.google.android.apps.maps",
+            _ => null
+        };
     }
 }
 

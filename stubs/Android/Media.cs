@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.Media.MediaPlayer: a device that plays nothing but walks the real states and listener
-// order: SetDataSource, PrepareAsync -> OnPrepared (a readable file, 5 s long) or, unreadable, OnCompletion at once
-// (an error with no error listener); Start -> OnCompletion when the 5 s have played. Listeners run on the creating thread's queue.
+// order: SetDataSource, PrepareAsync -> OnPrepared (a movie: its length from its header) or, unreadable, OnCompletion at once
+// (an error with no error listener); Start -> OnCompletion when its length has played. Listeners run on the creating thread's queue.
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -12,7 +13,6 @@ namespace Android.Media
 {
     public class MediaPlayer : Java.Lang.Object
     {
-        const int FileLength = 5000;
         static readonly HttpClient Http = new HttpClient();
 
         readonly SynchronizationContext looper = SynchronizationContext.Current ?? PlatformHooks.MainContext;
@@ -65,39 +65,42 @@ namespace Android.Media
             var g = generation;
             Task.Run(async () =>
             {
-                bool readable;
+                int length;
                 try
                 {
-                    if (source.StartsWith("http://") || source.StartsWith("https://"))
-                    {
-                        using (var response = await Http.GetAsync(source, HttpCompletionOption.ResponseHeadersRead))
-                        {
-                            readable = response.IsSuccessStatusCode;
-                        }
-                    }
-                    else
-                    {
-                        readable = File.Exists(source.StartsWith("file://") ? new Uri(source).LocalPath : source);
-                    }
+                    length = Length(source.StartsWith("http://") || source.StartsWith("https://") ? await Http.GetByteArrayAsync(source)
+                        : File.ReadAllBytes(source.StartsWith("file://") ? new Uri(source).LocalPath : source));
                 }
                 catch (Exception)
                 {
-                    readable = false;
+                    length = 0;
                 }
-                looper.Post(_ => Prepared(g, readable), null);
+                looper.Post(_ => Prepared(g, length), null);
             });
         }
 
-        void Prepared(int g, bool readable)
+        // The movie's length in ms from its header (mvhd: timescale, duration); 0 when the file is no movie.
+        static int Length(byte[] file)
+        {
+            var i = file.AsSpan().IndexOf("mvhd"u8);
+            if (i < 4)
+                return 0;
+            var v1 = file[i + 4] == 1;
+            var timescale = BinaryPrimitives.ReadUInt32BigEndian(file.AsSpan(i + (v1 ? 24 : 16)));
+            var ticks = v1 ? BinaryPrimitives.ReadUInt64BigEndian(file.AsSpan(i + 28)) : BinaryPrimitives.ReadUInt32BigEndian(file.AsSpan(i + 20));
+            return timescale == 0 ? 0 : (int)(ticks * 1000 / timescale);
+        }
+
+        void Prepared(int g, int length)
         {
             if (g != generation || state != "Preparing")
             {
                 return;
             }
-            if (readable)
+            if (length > 0)
             {
                 state = "Prepared";
-                duration = FileLength;
+                duration = length;
                 position = 0;
                 preparedListener?.OnPrepared(this);
             }

@@ -15,8 +15,11 @@ namespace Xamarin.Forms
     public static class Forms
     {
         /// <summary>Scans the activity's assembly, the app assemblies it references and those of theirs that carry [assembly: Dependency].</summary>
+        public static Context Context { get; private set; }
+
         public static void Init(Context activity, Bundle bundle)
         {
+            Context = activity;
             PlatformHooks.RuntimePlatform = "Android";
             var head = activity.GetType().Assembly;
             var assemblies = new List<Assembly> { head };

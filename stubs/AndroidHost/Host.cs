@@ -65,6 +65,13 @@ namespace AndroidHost
             SynchronizationContext.SetSynchronizationContext(PlatformHooks.MainContext);
             Settle(false);
             SynchronizationContext.SetSynchronizationContext(previous);
+            // A page that came up on its own (home after the splash video) is shown without waiting for input.
+            var page = Root == null ? null : Current(Root);
+            if (page != shown && page != null)
+            {
+                shown = page;
+                Console.Write(Screen());
+            }
         }
 
         string Run(Action action)
@@ -81,6 +88,7 @@ namespace AndroidHost
                 snapshot = "";
                 Guard(action);
                 Settle(true);
+                shown = Root == null ? null : Current(Root);
                 Console.Write(Screen());
             }
             finally
@@ -153,6 +161,12 @@ namespace AndroidHost
             var parts = line.Split(' ', 2);
             var arg = parts.Length > 1 ? parts[1].Trim() : "";
             var args = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // An open alert covers the page: only the alert (or quitting) takes input.
+            if (alerts.Count > 0 && parts[0] != "alert" && parts[0] != "quit" && parts[0] != "")
+            {
+                Console.WriteLine("[an alert is open: alert ok|cancel]");
+                return;
+            }
             switch (parts[0])
             {
                 case "":
@@ -272,9 +286,13 @@ namespace AndroidHost
         // The nearest tappable ancestor of the first element showing text (exact match first, then a part of it) that has one.
         void Tap(string text)
         {
+            // "TEXT #N": the Nth element showing TEXT (five identical stars, say).
+            var nth = System.Text.RegularExpressions.Regex.Match(text, @"^(.*) #(\d+)$");
+            text = nth.Success ? nth.Groups[1].Value : text;
             var candidates = Toolbar().Cast<Element>().Concat(Shown()).ToList();
-            var matches = candidates.Where(e => Texts(e).Contains(text))
-                .Concat(candidates.Where(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)));
+            var matches = candidates.Where(e => Texts(e).Any(t => t == text || t.Split('\n').Contains(text)))
+                .Concat(candidates.Where(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)))
+                .Skip(nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0);
             foreach (var match in matches)
             {
                 // A carousel shows one item at a time: the user swipes to the item before tapping it.
@@ -453,7 +471,7 @@ namespace AndroidHost
         static string Canvas(SKCanvasView canvas)
         {
             var name = CanvasName(canvas);
-            var path = Path.Combine(Path.GetTempPath(), "appturismo-" + name + ".png");
+            var path = Path.Combine(Path.GetTempPath(), "appturismo-" + Environment.ProcessId + "-" + name + ".png");
             canvas.SavePng(path);
             return $"(canvas {name}: {path})";
         }

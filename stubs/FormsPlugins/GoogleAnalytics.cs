@@ -27,18 +27,8 @@ namespace Plugin.GoogleAnalytics
 
     public class Tracker
     {
-        readonly List<string> views = new List<string>();
-
-        /// <summary>Stand-in only: the page views sent so far, oldest first.</summary>
-        public IReadOnlyList<string> SentViews
-        {
-            get { lock (views) return views.ToArray(); }
-        }
-
         public void SendView(string screenName)
         {
-            lock (views)
-                views.Add(screenName);
             Console.Out.WriteLine("[analytics] " + screenName);
         }
     }

@@ -15,8 +15,6 @@ namespace ZXing.Mobile
 
 namespace ZXing.Net.Mobile.Forms
 {
-    public delegate void ScanResultDelegate(Result result);
-
     public class ZXingScannerView : View
     {
         public static readonly BindableProperty IsScanningProperty =
@@ -30,8 +28,6 @@ namespace ZXing.Net.Mobile.Forms
 
         public static readonly BindableProperty ScanResultCommandProperty =
             BindableProperty.Create(nameof(ScanResultCommand), typeof(ICommand), typeof(ZXingScannerView), null);
-
-        public event ScanResultDelegate OnScanResult;
 
         public bool IsScanning
         {
@@ -61,7 +57,7 @@ namespace ZXing.Net.Mobile.Forms
 
         /// <summary>
         /// Stand-in only: the camera sees the image in the file at path. While scanning and analyzing, a code found in it
-        /// is reported through OnScanResult and ScanResultCommand on the calling thread; returns its text, or null.
+        /// is reported through ScanResultCommand on the calling thread; returns its text, or null.
         /// </summary>
         public string ScanFile(string path)
         {
@@ -86,7 +82,6 @@ namespace ZXing.Net.Mobile.Forms
             }
             if (result == null)
                 return null;
-            OnScanResult?.Invoke(result);
             if (ScanResultCommand?.CanExecute(result) == true)
                 ScanResultCommand.Execute(result);
             return result.Text;

@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using AndroidHost;
+using AppTurismo.Views;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +26,17 @@ namespace AppTurismo.Tests
             if (serverUp)
                 StartServer();
             Screen = Host.Start();
+            AwaitSplash();
+        }
+
+        /// <summary>The splash video plays on the loading page until its end (or an error alert).</summary>
+        public void AwaitSplash()
+        {
+            for (var i = 0; i < 100 && Application.Current.MainPage is LoadingPage && !Screen.Contains("[alert]"); i++)
+            {
+                Thread.Sleep(100);
+                Screen = Host.Send("");
+            }
         }
 
         public void StartServer() => Server = CytaNiaServer.Server.Start(Port, Path.Combine(AppContext.BaseDirectory, "data"));

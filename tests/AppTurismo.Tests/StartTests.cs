@@ -18,7 +18,9 @@ namespace AppTurismo.Tests
 
             Assert.Contains("[Riprova]", phone.Send("alert ok"));
             phone.StartServer();
-            Assert.Contains("I comuni", phone.Send("tap Riprova"));
+            phone.Send("tap Riprova");
+            phone.AwaitSplash();
+            Assert.Contains("I comuni", phone.Screen);
             Assert.IsAssignableFrom<MasterDetailPage>(Application.Current.MainPage);
         }
 

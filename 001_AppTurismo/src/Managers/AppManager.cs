@@ -137,8 +137,10 @@ namespace AppTurismo.Managers
                 return;
             _rootRequested = true;
             _navigationService = navigationService;
+            // the root element is had first, so the root page is complete before a notification's page goes over it
+            var root = await GetElement(CurrentConfiguration.rootElement);
             var parameters = new NavigationParameters();
-            parameters.Add("id", CurrentConfiguration.rootElement);
+            parameters.Add(root != null ? "element" : "id", (object)root ?? CurrentConfiguration.rootElement);
             parameters.Add("root", true);
             await navigationService.NavigateAsync(RootPagePath + GetElementPage(CurrentConfiguration.rootElement), parameters);
             IsRootReady = true;

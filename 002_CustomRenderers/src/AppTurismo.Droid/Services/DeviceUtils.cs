@@ -1,4 +1,4 @@
-using System;
+using Android.Content;
 using AppTurismo.Droid.Services;
 using AppTurismo.Interfaces;
 using Xamarin.Forms;
@@ -11,14 +11,11 @@ namespace AppTurismo.Droid.Services
     /// </summary>
     public class DeviceUtils : IDeviceUtils
     {
-        private static readonly string[] s_handledSchemes = { "http", "https", "tel", "mailto", "geo" };
-
         public bool BackgroundActivitySupported => true;
 
         public bool CanOpenUri(string uri)
         {
-            var scheme = uri == null ? null : Android.Net.Uri.Parse(uri).Scheme;
-            return scheme != null && Array.IndexOf(s_handledSchemes, scheme.ToLowerInvariant()) >= 0;
+            return uri != null && new Intent(Intent.ActionView, Android.Net.Uri.Parse(uri)).ResolveActivity(Forms.Context.PackageManager) != null;
         }
     }
 }
