@@ -46,8 +46,6 @@ namespace Xamarin.Forms
 
         public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
 
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-
         public ResourceDictionary Resources
         {
             get => _resources ?? (_resources = new ResourceDictionary());
@@ -134,8 +132,6 @@ namespace Xamarin.Forms
         public const string UWP = "UWP";
 
         public static string RuntimePlatform => Internals.PlatformHooks.RuntimePlatform;
-
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
 
         public static void BeginInvokeOnMainThread(Action action) => Internals.PlatformHooks.MainContext.Post(_ => action(), null);
 

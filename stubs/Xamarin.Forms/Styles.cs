@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms styles, triggers and per-platform values: Style/Setter, DataTrigger, OnPlatform<T>/On, OnIdiom<T>.
+// Stand-in for Xamarin.Forms styles, triggers and per-platform values: Style/Setter, DataTrigger, OnPlatform<T>/On.
 using System;
 using System.Collections.Generic;
 using System.Linq;

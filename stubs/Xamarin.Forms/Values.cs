@@ -219,8 +219,6 @@ namespace Xamarin.Forms
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
     public enum NamedSize { Default, Micro, Small, Medium, Large }
     public enum SeparatorVisibility { Default, None }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-
     [Flags]
     public enum AbsoluteLayoutFlags
     {
