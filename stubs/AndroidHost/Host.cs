@@ -432,7 +432,7 @@ namespace AndroidHost
                     Slider sl => $"(slider {sl.Minimum.ToString(CultureInfo.InvariantCulture)}-{sl.Maximum.ToString(CultureInfo.InvariantCulture)}: {sl.Value.ToString(CultureInfo.InvariantCulture)})" + (NameOf(sl) is string sn ? $" ({sn})" : ""),
                     Switch sw => sw.IsToggled ? "(switch on)" : "(switch off)",
                     Image or CachedImage => "(image " + Texts(e).FirstOrDefault() + ")",
-                    Map m => string.Join("\n", new[] { m.VisibleRegion == null ? null : "(map centred on " + At(m.VisibleRegion.Center) + ")", m.IsShowingUser && !string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("APPTURISMO_GPS")) ? "(my location " + Environment.GetEnvironmentVariable("APPTURISMO_GPS") + ")" : null }
+                    Map m => string.Join("\n", new[] { m.VisibleRegion == null ? null : "(map centred on " + At(m.VisibleRegion.Center) + ")", m.IsShowingUser && System.Text.RegularExpressions.Regex.IsMatch(Environment.GetEnvironmentVariable("APPTURISMO_GPS") ?? "", @"^\s*-?[\d.]+\s*,\s*-?[\d.]+\s*$") ? "(my location " + Environment.GetEnvironmentVariable("APPTURISMO_GPS") + ")" : null }
                         .Concat(m.Pins.Where(p => p.IsVisible).Select(p => "(pin " + p.Label + (p == m.SelectedPin ? " *selected*" : "") + ") " + At(p.Position))).Where(l => l != null)),
                     WebView w when w.Source is HtmlWebViewSource h => "(web page)" + Html(h.Html),
                     WebView w => "(web " + ((w.Source as UrlWebViewSource)?.Url ?? w.Source?.GetType().Name) + ")",

@@ -129,7 +129,6 @@ namespace Xamarin.Forms
     {
         public const string iOS = "iOS";
         public const string Android = "Android";
-        public const string UWP = "UWP";
 
         public static string RuntimePlatform => Internals.PlatformHooks.RuntimePlatform;
 

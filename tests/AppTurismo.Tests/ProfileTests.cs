@@ -91,6 +91,19 @@ namespace AppTurismo.Tests
             Assert.Contains("[alert] Valutazione", phone.Send("tap rating_empty"));
         }
 
+        [Fact]
+        public void WhatTheServerRefusesComesBackAsAnErrorAndIsNotStored()
+        {
+            using var phone = new Phone();
+            var adapter = AppTurismo.Managers.AppManager.CurrentCytaNiaAdapter;
+
+            Assert.Equal(AppTurismo.Services.CytaNiaResult.ResultStatus.Error, adapter.SendSensorialProfile("4", "999").Result.Status);
+            Assert.Equal(AppTurismo.Services.CytaNiaResult.ResultStatus.Error, adapter.SendRating("4", 6).Result.Status);
+            Assert.Equal(AppTurismo.Services.CytaNiaResult.ResultStatus.Success, adapter.SendRating("4", 5).Result.Status);
+            Assert.Single(phone.Server.Ratings);
+            Assert.Empty(phone.Server.Profiles);
+        }
+
         // Starts the app with the device language set, then puts the language and the cultures the app set back.
         static void WithLanguage(string language, Action<Phone> run)
         {
