@@ -290,7 +290,7 @@ namespace AndroidHost
             var nth = System.Text.RegularExpressions.Regex.Match(text, @"^(.*) #(\d+)$");
             text = nth.Success ? nth.Groups[1].Value : text;
             var candidates = Toolbar().Cast<Element>().Concat(Shown()).ToList();
-            var matches = candidates.Where(e => Texts(e).Any(t => t == text || t.Split('\n').Contains(text)))
+            var matches = candidates.Where(e => Texts(e).Any(t => t.Split('\n').Contains(text)))
                 .Concat(candidates.Where(e => Texts(e).Any(t => t.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)))
                 .Skip(nth.Success ? int.Parse(nth.Groups[2].Value) - 1 : 0);
             foreach (var match in matches)

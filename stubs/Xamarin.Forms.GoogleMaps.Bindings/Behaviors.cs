@@ -49,10 +49,11 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         }
     }
 
-    public class PinClickedToCommandBehavior : BehaviorBase<Map>
+    /// <summary>Runs its Command with the map event's arguments.</summary>
+    public abstract class CommandBehaviorBase : BehaviorBase<Map>
     {
         public static readonly BindableProperty CommandProperty =
-            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(PinClickedToCommandBehavior), null);
+            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(CommandBehaviorBase), null);
 
         public ICommand Command
         {
@@ -60,6 +61,15 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
             set { SetValue(CommandProperty, value); }
         }
 
+        protected void Run(EventArgs e)
+        {
+            if (Command?.CanExecute(e) == true)
+                Command.Execute(e);
+        }
+    }
+
+    public class PinClickedToCommandBehavior : CommandBehaviorBase
+    {
         protected override void OnAttachedTo(Map bindable)
         {
             base.OnAttachedTo(bindable);
@@ -74,22 +84,12 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
 
         void OnPinClicked(object sender, PinClickedEventArgs e)
         {
-            if (Command?.CanExecute(e) == true)
-                Command.Execute(e);
+            Run(e);
         }
     }
 
-    public class InfoWindowClickedToCommandBehavior : BehaviorBase<Map>
+    public class InfoWindowClickedToCommandBehavior : CommandBehaviorBase
     {
-        public static readonly BindableProperty CommandProperty =
-            BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(InfoWindowClickedToCommandBehavior), null);
-
-        public ICommand Command
-        {
-            get { return (ICommand)GetValue(CommandProperty); }
-            set { SetValue(CommandProperty, value); }
-        }
-
         protected override void OnAttachedTo(Map bindable)
         {
             base.OnAttachedTo(bindable);
@@ -104,8 +104,7 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
 
         void OnInfoWindowClicked(object sender, InfoWindowClickedEventArgs e)
         {
-            if (Command?.CanExecute(e) == true)
-                Command.Execute(e);
+            Run(e);
         }
     }
 }
