@@ -84,6 +84,7 @@ namespace CytaNiaServer
             }
             Console.WriteLine(request.HttpMethod + " " + request.Url.PathAndQuery + " -> " + status);
             byte[] bytes = Encoding.UTF8.GetBytes(body?.ToString() ?? "");
+            context.Response.KeepAlive = false;
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json; charset=utf-8";
             if (status == 401)
