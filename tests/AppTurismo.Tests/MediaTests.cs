@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Text.RegularExpressions;
+using AppTurismo.Controls;
+using Xamarin.Forms;
 using Xunit;
 
 namespace AppTurismo.Tests
@@ -26,6 +28,17 @@ namespace AppTurismo.Tests
             screen = phone.Send("");
             Assert.Contains("(slider 0-5000: 5000) (TimelineSlider)", screen);
             Assert.Contains("(image media_play.png)", screen);
+
+            // a new source after one was prepared plays instead (the splash: 3 s); stopped, it plays again when resumed
+            var player = ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.FindByName<VideoPlayerControl>("VideoPlayer");
+            Device.BeginInvokeOnMainThread(() => player.FileSource = "embedded://splash.mp4");
+            Assert.Contains("(slider 0-3000: 0) (TimelineSlider)", phone.Send(""));
+            Device.BeginInvokeOnMainThread(player.stopPlaying);
+            Assert.Contains("(image media_play.png)", phone.Send(""));
+            Device.BeginInvokeOnMainThread(player.resumePlaying);
+            Assert.Contains("(image media_pause.png)", phone.Send(""));
+            System.Threading.Thread.Sleep(3000);
+            Assert.Contains("(slider 0-3000: 3000) (TimelineSlider)", phone.Send(""));
             Assert.Contains("(HomeElementPage)", phone.Send("back"));
         }
 

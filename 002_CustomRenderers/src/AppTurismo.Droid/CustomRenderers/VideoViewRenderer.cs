@@ -23,7 +23,7 @@ namespace AppTurismo.Droid.CustomRenderers
         string _videoPath;
         MediaPlayer _mediaPlayer;
         int _screenHeight, _screenWidth;
-        bool _ready;
+        bool _ready, _stopped;
 
         public VideoViewRenderer(Context context) : base(context)
         {
@@ -84,6 +84,8 @@ namespace AppTurismo.Droid.CustomRenderers
             if (_mediaPlayer != null && _ready)
             {
                 _mediaPlayer.Stop();
+                _ready = false;
+                _stopped = true;
                 _ws.Completed();
             }
         }
@@ -93,6 +95,12 @@ namespace AppTurismo.Droid.CustomRenderers
             if (_mediaPlayer != null && _ready && !_mediaPlayer.IsPlaying)
             {
                 _mediaPlayer.Start();
+            }
+            else if (_mediaPlayer != null && _stopped)
+            {
+                // A stopped player plays again only once prepared again; OnPrepared starts it
+                _stopped = false;
+                _mediaPlayer.PrepareAsync();
             }
         }
 
@@ -107,7 +115,14 @@ namespace AppTurismo.Droid.CustomRenderers
         private void _ws_SourceUpdated(string source)
         {
             _videoPath = source;
-            StartVideo();
+            // Without a player yet, OnSurfaceTextureAvailable starts the new source
+            if (_mediaPlayer != null)
+            {
+                _ready = false;
+                _stopped = false;
+                _mediaPlayer.Reset();
+                StartVideo();
+            }
         }
 
         public void OnSurfaceTextureAvailable(Android.Graphics.SurfaceTexture surfaceTexture, int width, int height)
@@ -134,6 +149,9 @@ namespace AppTurismo.Droid.CustomRenderers
                 _mediaPlayer.Stop();
                 _mediaPlayer.Reset();
                 _mediaPlayer.Release();
+                _mediaPlayer = null;
+                _ready = false;
+                _stopped = false;
             }
             SetOrientation(true);
             return false;
