@@ -66,6 +66,12 @@ namespace AppTurismo.Tests
             Assert.IsType<ListElementPage>(Current);
             Assert.Contains("Osteria del Duomo", near);
             Assert.DoesNotContain("Cantina San Marco", near);
+
+            // the search and the distance narrow the list together, whichever is set last
+            Assert.DoesNotContain("Cantina San Marco", phone.Send("type Cerca a"));
+            phone.Send("type Cerca Cantina");
+            phone.Send("tap Multimedia");
+            Assert.Contains("Nessun risultato", phone.Send("tap Applica"));
         }
 
         [Fact]

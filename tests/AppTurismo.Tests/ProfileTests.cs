@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using AppTurismo.Managers;
 using AppTurismo.Resources;
+using Xamarin.Forms;
 using Xunit;
 
 namespace AppTurismo.Tests
@@ -34,6 +35,12 @@ namespace AppTurismo.Tests
             OpenProfiles(phone);
             var canvas = Assert.Single(phone.Screen.Split('\n'), l => l.StartsWith("(canvas canvas: "));
             Assert.True(File.Exists(canvas.Substring(16).TrimEnd(')', '\r')));
+
+            // with nothing picked on the wheel (a product without descriptors) OK sends nothing
+            var profiles = (ViewModels.SensorialProfileElementPageViewModel)((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext;
+            profiles.SelectedProfile = null;
+            Assert.DoesNotContain("[error]", phone.Send("tap OK"));
+            Assert.False(profiles.IsLoading);
 
             // the sent list is closed, opens empty and closes
             Assert.DoesNotContain("Non hai ancora inviato descrittori", phone.Screen);

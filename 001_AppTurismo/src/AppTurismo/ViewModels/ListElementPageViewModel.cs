@@ -210,7 +210,7 @@ namespace AppTurismo.ViewModels
             }
             if (MyBaseElement != null)
             {
-                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInRange(latitude, longitude, range));
+                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInRange(latitude, longitude, range) && li.IsInTextSearch(SearchTextFilter));
             }
         }
 
@@ -218,7 +218,7 @@ namespace AppTurismo.ViewModels
         {
             if (MyBaseElement != null)
             {
-                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInFilters(((ListElement)MyBaseElement).Filters) && li.IsInTextSearch(SearchTextFilter));
+                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInFilters(((ListElement)MyBaseElement).Filters) && li.IsInTextSearch(SearchTextFilter) && (((ListElement)MyBaseElement).DistanceFilter?.Matches(li) ?? true));
             }
         }
 

@@ -96,7 +96,7 @@ namespace AppTurismo.ViewModels
             set { SetProperty(ref _ratingSent, value); }
         }
 
-        public bool CanSendProfile => !SentProfiles.Contains(SelectedProfile);
+        public bool CanSendProfile => SelectedProfile != null && !SentProfiles.Contains(SelectedProfile);
         public bool CanSendAnalysis => SentProfiles.Count > 0;
 
         public SensorialProfileElementPageViewModel(INavigationService navigationService, IPageDialogService dialogService, IEventAggregator eventAggregator) : base(navigationService, dialogService, eventAggregator)

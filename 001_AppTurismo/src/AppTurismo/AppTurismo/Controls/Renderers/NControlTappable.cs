@@ -12,13 +12,13 @@ namespace AppTurismo.Controls
 {
     enum Corner
     {
-        None = 0,
+        None = 1,
         TopLeft = 2,
         TopRight = 3,
-        BottomLeft = 5,
-        BottomRight = 7,
+        BottomLeft = 7,
+        BottomRight = 5,
 
-        Left = 10,
+        Left = 14,
         Right = 15,
         Top = 6,
         Bottom = 35,

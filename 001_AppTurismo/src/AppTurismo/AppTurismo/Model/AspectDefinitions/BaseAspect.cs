@@ -39,6 +39,7 @@ namespace AppTurismo.Model.AspectDefinitions
                 TitleText = other.TitleText;
                 SubtitleText = other.SubtitleText;
                 AdditionalText = other.AdditionalText;
+                ListElementHeight = other.ListElementHeight;
             }
         }
     }
