@@ -6,8 +6,6 @@ namespace AppTurismo.Tests
 {
     public class DetailTests
     {
-        static Page Shown => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
-
         static void Open(Phone phone, params string[] taps)
         {
             foreach (var tap in taps)
@@ -20,7 +18,7 @@ namespace AppTurismo.Tests
             using var phone = new Phone();
             Open(phone, "Il territorio", "La storia");
 
-            Assert.IsType<DetailElementPage>(Shown);
+            Assert.IsType<DetailElementPage>(Phone.Shown);
             Assert.Contains("(image storia_header.jpg)\n[Guarda sulla mappa -> evvitix://location]\nLa storia del Fermano", phone.Screen);
             Assert.Contains("Colonia romana dal 264 a.C.", phone.Screen);
             Assert.Contains("[open] geo:43.1605,13.7181?q=La storia del Fermano", phone.Send("link evvitix://location"));
@@ -34,15 +32,15 @@ namespace AppTurismo.Tests
             Assert.Contains("Dal mare al colle", phone.Send("tap Percorsi"));
             phone.Send("back");
             Assert.Contains("Osteria del Duomo", phone.Send("tap Dove mangiare"));
-            Assert.IsType<ListElementPage>(Shown);
+            Assert.IsType<ListElementPage>(Phone.Shown);
             phone.Send("back");
             Assert.Contains("B&B Le Mura", phone.Send("tap Dove dormire"));
             phone.Send("back");
             Assert.Contains("Fondazione:", phone.Send("tap Info utili"));
-            Assert.IsType<DetailElementExtraInfosPage>(Shown);
+            Assert.IsType<DetailElementExtraInfosPage>(Phone.Shown);
             phone.Send("back");
             Assert.Contains("(image storia_2.jpg)", phone.Send("tap Gallery"));
-            Assert.IsType<DetailElementGalleryPage>(Shown);
+            Assert.IsType<DetailElementGalleryPage>(Phone.Shown);
         }
 
         [Fact]
@@ -51,7 +49,7 @@ namespace AppTurismo.Tests
             using var phone = new Phone();
             Open(phone, "Gli itinerari", "Dal mare al colle", "Info");
 
-            Assert.IsType<DetailElementPage>(Shown);
+            Assert.IsType<DetailElementPage>(Phone.Shown);
             Assert.Contains("Dal porto al Duomo di Fermo", phone.Screen);
             Assert.DoesNotContain("Percorsi", phone.Screen);
             Assert.DoesNotContain("Guarda sulla mappa", phone.Screen);
@@ -64,7 +62,7 @@ namespace AppTurismo.Tests
             using var phone = new Phone();
             Open(phone, "I comuni", "Porto San Giorgio", "LUOGHI DA VISITARE", "Chiesa di San Giorgio");
 
-            Assert.IsType<DetailWithGalleryElementPage>(Shown);
+            Assert.IsType<DetailWithGalleryElementPage>(Phone.Shown);
             Assert.Contains("(image poi_1_b.jpg)\n(indicators ●○○)", phone.Screen);
             Assert.Contains("\nCostruita nel Settecento", phone.Screen);
             Assert.DoesNotContain("Prenota", phone.Screen);
@@ -73,7 +71,7 @@ namespace AppTurismo.Tests
             Assert.Contains("chiesa-san-giorgio", phone.Send("tap Video"));
             phone.Send("back");
             Assert.Contains("Scarica l'app", phone.Send("tap AR"));
-            Assert.IsType<AboutElementPage>(Shown);
+            Assert.IsType<AboutElementPage>(Phone.Shown);
 
             phone.Send("menu");
             Open(phone, "Gli eventi", "Festa del Mare");
@@ -86,7 +84,7 @@ namespace AppTurismo.Tests
 
             phone.Send("menu");
             Open(phone, "I comuni", "Porto San Giorgio", "DOVE MANGIARE", "Cantina Colle Verde", "Profili");
-            Assert.IsType<SensorialProfileElementPage>(Shown);
+            Assert.IsType<SensorialProfileElementPage>(Phone.Shown);
         }
 
         [Fact]
@@ -95,7 +93,7 @@ namespace AppTurismo.Tests
             using var phone = new Phone();
             Open(phone, "I comuni", "Porto San Giorgio", "LUOGHI DA VISITARE", "Chiesa di San Giorgio", "Info");
 
-            Assert.IsType<DetailElementExtraInfosPage>(Shown);
+            Assert.IsType<DetailElementExtraInfosPage>(Phone.Shown);
             Assert.Contains("[open] tel:+39 0734 000001", phone.Send("tap +39 0734 000001"));
             Assert.Contains("[open] mailto:parrocchia@example.org", phone.Send("tap parrocchia@example.org"));
             Assert.Contains("[open] http://www.example.org/sangiorgio", phone.Send("tap www.example.org/sangiorgio"));
@@ -105,7 +103,7 @@ namespace AppTurismo.Tests
             Open(phone, "Il territorio", "La storia", "Gallery");
             Assert.Contains("(indicators ●○)", phone.Screen);
             Assert.Contains("(image storia_2.jpg)", phone.Send("tap storia_2.jpg"));
-            Assert.IsType<ImageViewerPage>(Shown);
+            Assert.IsType<ImageViewerPage>(Phone.Shown);
             Assert.DoesNotContain("storia_1", phone.Screen);
         }
 
@@ -122,7 +120,7 @@ namespace AppTurismo.Tests
             Assert.DoesNotContain("home_tutorial_popup", phone.Send("back"));
 
             Assert.Contains("(web https://www.youtube.com/embed/cytania-tutorial)", phone.Send("tap Tutorial"));
-            Assert.IsType<ExternalVideoElementPage>(Shown);
+            Assert.IsType<ExternalVideoElementPage>(Phone.Shown);
         }
     }
 }

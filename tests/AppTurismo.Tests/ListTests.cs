@@ -1,15 +1,12 @@
 using System.Collections.Generic;
 using AppTurismo.Model.Elements;
 using AppTurismo.Views;
-using Xamarin.Forms;
 using Xunit;
 
 namespace AppTurismo.Tests
 {
     public class ListTests
     {
-        static Page Current => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
-
         [Fact]
         public void EventsListSearchesFiltersAndOpensARow()
         {
@@ -27,10 +24,10 @@ namespace AppTurismo.Tests
 
             // check-box filter as switches, drop-down filter with its clear button; applying goes back and re-filters
             Assert.Contains("Fermo\n(switch on)", phone.Send("tap Multimedia").Replace("\r", ""));
-            Assert.IsType<ListElementFiltersPage>(Current);
+            Assert.IsType<ListElementFiltersPage>(Phone.Shown);
             phone.Send("tap Fermo");
             var filtered = phone.Send("tap Applica");
-            Assert.IsType<ListElementPage>(Current);
+            Assert.IsType<ListElementPage>(Phone.Shown);
             Assert.Contains("Festa del Mare", filtered);
             Assert.DoesNotContain("Concerto", filtered);
 
@@ -44,7 +41,7 @@ namespace AppTurismo.Tests
             Assert.DoesNotContain("Festa del Mare", music);
 
             Assert.Contains("Musiche di Rossini", phone.Send("tap Concerto"));
-            Assert.IsType<DetailWithGalleryElementPage>(Current);
+            Assert.IsType<DetailWithGalleryElementPage>(Phone.Shown);
         }
 
         [Fact]
@@ -60,10 +57,10 @@ namespace AppTurismo.Tests
 
             // with a distance set, the toolbar item opens the distance page instead of the filters
             Assert.Contains("DISTANZA DA LA STORIA", phone.Send("tap Multimedia"));
-            Assert.IsType<ListElementDistanceFilterPage>(Current);
+            Assert.IsType<ListElementDistanceFilterPage>(Phone.Shown);
             phone.Send("type _sliderValue 2");
             var near = phone.Send("tap Applica");
-            Assert.IsType<ListElementPage>(Current);
+            Assert.IsType<ListElementPage>(Phone.Shown);
             Assert.Contains("Osteria del Duomo", near);
             Assert.DoesNotContain("Cantina San Marco", near);
 

@@ -30,7 +30,7 @@ namespace AppTurismo.Tests
             Assert.Contains("(image media_play.png)", screen);
 
             // a new source after one was prepared plays instead (the splash: 3 s); stopped, it plays again when resumed
-            var player = ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.FindByName<VideoPlayerControl>("VideoPlayer");
+            var player = Phone.Shown.FindByName<VideoPlayerControl>("VideoPlayer");
             Device.BeginInvokeOnMainThread(() => player.FileSource = "embedded://splash.mp4");
             Assert.Contains("(slider 0-3000: 0) (TimelineSlider)", phone.Send(""));
             Device.BeginInvokeOnMainThread(player.stopPlaying);

@@ -20,6 +20,9 @@ namespace AppTurismo.Tests
         public readonly Host Host = new Host();
         public string Screen;
 
+        /// <summary>The page shown inside the burger menu's navigation page.</summary>
+        public static Page Shown => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
+
         public Phone(bool serverUp = true)
         {
             Environment.SetEnvironmentVariable("CYTANIA_SERVER_URL", "http://127.0.0.1:" + Port + "/");

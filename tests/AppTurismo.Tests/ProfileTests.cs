@@ -37,7 +37,7 @@ namespace AppTurismo.Tests
             Assert.True(File.Exists(canvas.Substring(16).TrimEnd(')', '\r')));
 
             // with nothing picked on the wheel (a product without descriptors) OK sends nothing
-            var profiles = (ViewModels.SensorialProfileElementPageViewModel)((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage.BindingContext;
+            var profiles = (ViewModels.SensorialProfileElementPageViewModel)Phone.Shown.BindingContext;
             profiles.SelectedProfile = null;
             Assert.DoesNotContain("[error]", phone.Send("tap OK"));
             Assert.False(profiles.IsLoading);
