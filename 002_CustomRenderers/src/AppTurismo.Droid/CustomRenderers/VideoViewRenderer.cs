@@ -146,11 +146,11 @@ namespace AppTurismo.Droid.CustomRenderers
         {
             if (_mediaPlayer != null)
             {
+                _ready = false;
                 _mediaPlayer.Stop();
                 _mediaPlayer.Reset();
                 _mediaPlayer.Release();
                 _mediaPlayer = null;
-                _ready = false;
                 _stopped = false;
             }
             SetOrientation(true);
@@ -205,8 +205,8 @@ namespace AppTurismo.Droid.CustomRenderers
                             if (_videoPath.StartsWith("embedded://"))
                             {
                                 string fileNameonly = Path.GetFileNameWithoutExtension(_videoPath.Replace("embedded://", ""));
-                                _videoPath = "android.resource://" + Context.PackageName + "/" + "raw" + "/" + fileNameonly;
-                                _mediaPlayer.SetDataSource(Context, Android.Net.Uri.Parse(_videoPath));
+                                string resourcePath = "android.resource://" + Context.PackageName + "/" + "raw" + "/" + fileNameonly;
+                                _mediaPlayer.SetDataSource(Context, Android.Net.Uri.Parse(resourcePath));
                             }
 							else
                             {
@@ -242,7 +242,9 @@ namespace AppTurismo.Droid.CustomRenderers
 
         async Task UpdateTime()
         {
-            while (_mediaPlayer != null)
+            // Only a prepared player may be asked its duration, else it falls into its error state: the loop ends
+            // when the player is stopped, reset or released, and OnPrepared starts it again
+            while (_mediaPlayer != null && _ready)
             {
                 if (_mediaPlayer.Duration > 0)
                 {
