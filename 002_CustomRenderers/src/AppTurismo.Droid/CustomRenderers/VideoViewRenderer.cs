@@ -274,6 +274,10 @@ namespace AppTurismo.Droid.CustomRenderers
         {
             Device.BeginInvokeOnMainThread(() =>
             {
+                // A surface destroyed meanwhile has released this player
+                if (_mediaPlayer != mediaPlayer)
+                    return;
+
                 // Start the video
                 _mediaPlayer.Start();
 
