@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using AppTurismo.Model.AspectDefinitions;
-using NControls;
+using NControl.Abstractions;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
 

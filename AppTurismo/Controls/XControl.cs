@@ -1,4 +1,4 @@
-using NControls;
+using NControl.Abstractions;
 
 namespace AppTurismo.CustomRenderers
 {

@@ -14,7 +14,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AppTurismo.Droid.Services;
 using FFImageLoading.Forms;
-using NControls;
+using NControl.Abstractions;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;

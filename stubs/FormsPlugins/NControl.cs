@@ -1,10 +1,10 @@
-// Stand-in for NControl (namespace NControls): NControlView, a ContentView drawn by a renderer; there is none here, so Draw is not called and touches come from the host.
+// Stand-in for NControl (namespace NControl.Abstractions): NControlView, a ContentView drawn by a renderer; there is none here, so Draw is not called and touches come from the host.
 using System.Collections.Generic;
 using NGraphics;
 using Xamarin.Forms;
 using Point = NGraphics.Point;
 
-namespace NControls
+namespace NControl.Abstractions
 {
     public class NControlView : ContentView
     {
