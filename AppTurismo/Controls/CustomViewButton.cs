@@ -22,14 +22,14 @@ namespace AppTurismo.Controls
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(CustomViewButton), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
         {
             var view = bindable as CustomViewButton;
-            var nV = newValue as ICommand;
-            if (nV != null)
+            var command = newValue as ICommand;
+            if (command != null)
             {
-                nV.CanExecuteChanged += (sender, e) =>
+                command.CanExecuteChanged += (sender, e) =>
                 {
-                    view.Enabled = nV.CanExecute(view.CommandParameter);
+                    view.Enabled = command.CanExecute(view.CommandParameter);
                 };
-                view.Enabled = nV.CanExecute(view.CommandParameter);
+                view.Enabled = command.CanExecute(view.CommandParameter);
             }
         });
 
@@ -89,9 +89,9 @@ namespace AppTurismo.Controls
         static void ColumnsPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var col = newValue as string;
-            var col2 = oldValue as string;
+            var oldCol = oldValue as string;
             var view = bindable as CustomViewButton;
-            if (string.IsNullOrWhiteSpace(col) || col2 == col)
+            if (string.IsNullOrWhiteSpace(col) || oldCol == col)
                 return;
 
             view.grid.ColumnDefinitions.Clear();
@@ -125,9 +125,9 @@ namespace AppTurismo.Controls
         static void RowsPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var row = newValue as string;
-            var row2 = oldValue as string;
+            var oldRow = oldValue as string;
             var view = bindable as CustomViewButton;
-            if (string.IsNullOrWhiteSpace(row) || row2 == row)
+            if (string.IsNullOrWhiteSpace(row) || oldRow == row)
                 return;
 
             view.grid.RowDefinitions.Clear();

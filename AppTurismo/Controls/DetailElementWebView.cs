@@ -17,10 +17,10 @@ namespace AppTurismo.Controls
 
         public DetailElementWebView() : base()
         {
-            Navigating += DetaiElementlWebView_Navigating;
+            Navigating += DetailElementWebView_Navigating;
         }
 
-        void DetaiElementlWebView_Navigating(object sender, WebNavigatingEventArgs e)
+        void DetailElementWebView_Navigating(object sender, WebNavigatingEventArgs e)
         {
             if (e.Url.StartsWith("file:"))
                 return;

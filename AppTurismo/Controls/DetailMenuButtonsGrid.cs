@@ -19,7 +19,7 @@ namespace AppTurismo.Controls
             {
                 var me = bindable as DetailMenuButtonsGrid;
                 if (me != null)
-                    ((DetailMenuButtonsGrid)bindable).SetElements(newValue as IEnumerable<BaseElement>);
+                    me.SetElements(newValue as IEnumerable<BaseElement>);
             });
         public IEnumerable ItemsSource
         {

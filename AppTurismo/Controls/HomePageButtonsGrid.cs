@@ -177,14 +177,14 @@ namespace AppTurismo.Controls
 
 					Children.Add(gridButton, itemIndex % Columns, itemIndex / Columns);
 
-					absLayout.PropertyChanged += B_PropertyChanged;
+					absLayout.PropertyChanged += AbsLayout_PropertyChanged;
 
 					itemIndex++;
 				}
 			}
 		}
 
-		void B_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		void AbsLayout_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName != "Width")
             {

@@ -27,7 +27,7 @@ namespace AppTurismo.Controls
 		public double FontSize { get; set; } = 14;
 
 		public static readonly BindableProperty ParentElementProperty =
-			BindableProperty.Create("Element", typeof(BaseElement), typeof(InfoTabControl), null,
+			BindableProperty.Create("ParentElement", typeof(BaseElement), typeof(InfoTabControl), null,
 									BindingMode.OneWay, null, ParentElementChanged);
 
 		public BaseElement ParentElement

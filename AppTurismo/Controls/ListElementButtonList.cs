@@ -17,8 +17,8 @@ namespace AppTurismo.Controls
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListElementButtonList), null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
         {
-            if (bindable is ListElementButtonList iis)
-                iis.SetElements(newValue as IEnumerable<BaseElement>);
+            if (bindable is ListElementButtonList control)
+                control.SetElements(newValue as IEnumerable<BaseElement>);
         });
 
         public IEnumerable ItemsSource

@@ -8,10 +8,10 @@ namespace AppTurismo.Controls
 {
     public class ListElementDistanceFilterControl : StackLayout
     {
-        public static readonly BindableProperty DistanceFilterProperty = BindableProperty.Create(nameof(ListElementDistanceFilter), typeof(ListElementDistanceFilter), typeof(ListElementDistanceFilterControl), null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
+        public static readonly BindableProperty DistanceFilterProperty = BindableProperty.Create(nameof(DistanceFilter), typeof(ListElementDistanceFilter), typeof(ListElementDistanceFilterControl), null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
         {
-            if (bindable is ListElementDistanceFilterControl iis)
-                iis.SetElement(newValue as ListElementDistanceFilter);
+            if (bindable is ListElementDistanceFilterControl control)
+                control.SetElement(newValue as ListElementDistanceFilter);
         });
 
         public ListElementDistanceFilter DistanceFilter

@@ -8,17 +8,17 @@ using Xamarin.Forms;
 
 namespace AppTurismo.Controls
 {
-    using DisplayTypeEnum = ListElementFilter.ListElementFilterOption;
+    using ListElementFilterOption = ListElementFilter.ListElementFilterOption;
 
     public class ListElementFiltersList : StackLayout
     {
         Dictionary<View, ListElementFilter> filterDict;
-        Dictionary<View, DisplayTypeEnum> filterOptDict;
+        Dictionary<View, ListElementFilterOption> filterOptDict;
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ListElementFiltersList), null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
         {
-            if (bindable is ListElementFiltersList iis)
-                iis.SetElements(newValue as IEnumerable<ListElementFilter>);
+            if (bindable is ListElementFiltersList control)
+                control.SetElements(newValue as IEnumerable<ListElementFilter>);
         });
 
         public IEnumerable ItemsSource
@@ -39,7 +39,7 @@ namespace AppTurismo.Controls
         {
             Children.Clear();
             filterDict = new Dictionary<View, ListElementFilter>();
-            filterOptDict = new Dictionary<View, DisplayTypeEnum>();
+            filterOptDict = new Dictionary<View, ListElementFilterOption>();
 
             if (filters != null)
             {

@@ -36,7 +36,7 @@ namespace AppTurismo.Controls
             {
                 foreach (var e in buttonsByElement.Keys)
                 {
-                    buttonsByElement[e].Selected = ((object)element == (object)e);
+                    buttonsByElement[e].Selected = (element == e);
                 }
 
                 if (element != null && buttonsByElement.ContainsKey(element))

@@ -261,14 +261,14 @@ namespace AppTurismo.Model
 
     public class MultimediaAppConfiguration
     {
-        public DownloadInfo IosDownoadInfo { get; set; }
+        public DownloadInfo IosDownloadInfo { get; set; }
         public DownloadInfo AndroidDownloadInfo { get; set; }
 
         public DownloadInfo GetDownloadInfo()
         {
             if (Device.RuntimePlatform == Device.iOS)
             {
-                return IosDownoadInfo;
+                return IosDownloadInfo;
             }
             else if (Device.RuntimePlatform == Device.Android)
             {

@@ -705,7 +705,7 @@ namespace AppTurismo.ServerAdapters
                 CytaNiaMultimediaAppExtraInfo multimedia = CytaNiaMultimediaAppExtraInfo.FromJson(await GetJsonFromUrl(SERVER_API_MULTIMEDIA));
                 appConf.MultimediaApp = new MultimediaAppConfiguration
                 {
-                    IosDownoadInfo = new MultimediaAppConfiguration.DownloadInfo { DownloadUrl = multimedia.Ios, FallbackUrl = multimedia.IosFallback },
+                    IosDownloadInfo = new MultimediaAppConfiguration.DownloadInfo { DownloadUrl = multimedia.Ios, FallbackUrl = multimedia.IosFallback },
                     AndroidDownloadInfo = new MultimediaAppConfiguration.DownloadInfo { DownloadUrl = multimedia.Android, FallbackUrl = multimedia.AndroidFallback }
                 };
 

@@ -125,7 +125,7 @@ namespace AppTurismo.Controls
             var h = rect.Height;
             var ops = new Queue<PathOp>();
             ops.Enqueue(new MoveTo(r, 0));
-            if (corner % 3 == 0)
+            if (corner % (int)Corner.TopRight == 0)
             {
                 ops.Enqueue(new LineTo(w - r, 0));
                 ops.Enqueue(new CurveTo(new NGraphics.Point(w - r, 0), new NGraphics.Point(w, 0), new NGraphics.Point(w, r)));
@@ -135,7 +135,7 @@ namespace AppTurismo.Controls
                 ops.Enqueue(new LineTo(w, 0));
                 ops.Enqueue(new LineTo(w, r));
             }
-            if (corner % 5 == 0)
+            if (corner % (int)Corner.BottomRight == 0)
             {
                 ops.Enqueue(new LineTo(w, h - r));
                 ops.Enqueue(new CurveTo(new NGraphics.Point(w, h - r), new NGraphics.Point(w, h), new NGraphics.Point(w - r, h)));
@@ -145,7 +145,7 @@ namespace AppTurismo.Controls
                 ops.Enqueue(new LineTo(w, h));
                 ops.Enqueue(new LineTo(w - r, h));
             }
-            if (corner % 7 == 0)
+            if (corner % (int)Corner.BottomLeft == 0)
             {
                 ops.Enqueue(new LineTo(r, h));
                 ops.Enqueue(new CurveTo(new NGraphics.Point(r, h), new NGraphics.Point(0, h), new NGraphics.Point(0, h - r)));
@@ -155,7 +155,7 @@ namespace AppTurismo.Controls
                 ops.Enqueue(new LineTo(0, h));
                 ops.Enqueue(new LineTo(0, h - r));
             }
-            if (corner % 2 == 0)
+            if (corner % (int)Corner.TopLeft == 0)
             {
                 ops.Enqueue(new LineTo(0, r));
                 ops.Enqueue(new CurveTo(new NGraphics.Point(0, r), new NGraphics.Point(0, 0), new NGraphics.Point(r, 0)));

@@ -143,7 +143,7 @@ namespace AppTurismo.Controls.SensorialProfile
             float elementSeparatorW = smallerSize * 0.02f;
             float elementSeparatorH = elementSeparatorW * 0.5f;
             float arrowBase = elementSeparatorW * 2.5f;
-            float arrowHeigth = elementSeparatorW * 4.0f;
+            float arrowHeight = elementSeparatorW * 4.0f;
 
             radiuses[0] = smallerSize * 0.1f;
             radiuses[1] = radiuses[0] + smallerSize * 0.3f - elementSeparatorW/2f;
@@ -179,9 +179,9 @@ namespace AppTurismo.Controls.SensorialProfile
                 }
             }
 
-            DrawTriangle(canvas, new SKPoint(radiuses[0] - elementSeparatorW / 2f, wheelCenter.Y), arrowBase, arrowHeigth, arrowPaint);
-            DrawTriangle(canvas, new SKPoint(radiuses[1], wheelCenter.Y), arrowBase, arrowHeigth, arrowPaint);
-            DrawTriangle(canvas, new SKPoint(radiuses[2], wheelCenter.Y), arrowBase, arrowHeigth, arrowPaint);
+            DrawTriangle(canvas, new SKPoint(radiuses[0] - elementSeparatorW / 2f, wheelCenter.Y), arrowBase, arrowHeight, arrowPaint);
+            DrawTriangle(canvas, new SKPoint(radiuses[1], wheelCenter.Y), arrowBase, arrowHeight, arrowPaint);
+            DrawTriangle(canvas, new SKPoint(radiuses[2], wheelCenter.Y), arrowBase, arrowHeight, arrowPaint);
 
             canvas.DrawCircle(wheelCenter, radiuses[3], wheelBorderPaint);
             canvas.DrawCircle(wheelCenter, radiuses[2], circleSeparatorPaint);

@@ -27,21 +27,21 @@ namespace AppTurismo.Controls.SensorialProfile
 
         static void OnSentProfilesCollectionChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            SentProfilesLabel SentProfilesLabel = bindable as SentProfilesLabel;
-            if (SentProfilesLabel == null)
+            SentProfilesLabel sentProfilesLabel = bindable as SentProfilesLabel;
+            if (sentProfilesLabel == null)
             {
                 return;
             }
 
             if (oldValue is System.Collections.ObjectModel.ObservableCollection<SensorialProfileLevel> oldCollection)
             {
-                oldCollection.CollectionChanged -= SentProfilesLabel.UpdateCollection;
+                oldCollection.CollectionChanged -= sentProfilesLabel.UpdateCollection;
             }
 
             if (newValue is System.Collections.ObjectModel.ObservableCollection<SensorialProfileLevel> newCollection)
             {
-                newCollection.CollectionChanged += SentProfilesLabel.UpdateCollection;
-                SentProfilesLabel.UpdateChildren();
+                newCollection.CollectionChanged += sentProfilesLabel.UpdateCollection;
+                sentProfilesLabel.UpdateChildren();
             }
         }
 

@@ -65,10 +65,10 @@ namespace AppTurismo.Controls.SensorialProfile
         /// <param name="newValue"></param>
         static void OnIsOpenChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            SentProfilesList SentProfilesList = bindable as SentProfilesList;
-            if (SentProfilesList != null)
+            SentProfilesList sentProfilesList = bindable as SentProfilesList;
+            if (sentProfilesList != null)
             {
-                SentProfilesList.UpdateOpened();
+                sentProfilesList.UpdateOpened();
             }
         }
 
@@ -80,21 +80,21 @@ namespace AppTurismo.Controls.SensorialProfile
         /// <param name="newValue"></param>
         static void OnSentProfilesCollectionChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            SentProfilesList SentProfilesList = bindable as SentProfilesList;
-            if (SentProfilesList == null)
+            SentProfilesList sentProfilesList = bindable as SentProfilesList;
+            if (sentProfilesList == null)
             {
                 return;
             }
 
             if (oldValue is System.Collections.ObjectModel.ObservableCollection<SensorialProfileLevel> oldCollection)
             {
-                oldCollection.CollectionChanged -= SentProfilesList.UpdateCollection;
+                oldCollection.CollectionChanged -= sentProfilesList.UpdateCollection;
             }
 
             if (newValue is System.Collections.ObjectModel.ObservableCollection<SensorialProfileLevel> newCollection)
             {
-                newCollection.CollectionChanged += SentProfilesList.UpdateCollection;
-                SentProfilesList.UpdateStackElements();
+                newCollection.CollectionChanged += sentProfilesList.UpdateCollection;
+                sentProfilesList.UpdateStackElements();
             }
         }
 

@@ -137,16 +137,16 @@ namespace AppTurismo.Controls.Video
         /// <summary>
         /// Se cambia la barra de tiempo, si no esta siendo arrastrada manualmente
         /// </summary>
-        /// <param name="e"></param>
-        internal void setPosition(VideoPlayerPosition e)
+        /// <param name="position"></param>
+        internal void setPosition(VideoPlayerPosition position)
         {
             if (TimelineSlider.IsSeeking)
                 return;
 
             try
             {
-                TimelineSlider.Maximum = e.total.TotalMilliseconds;
-                TimelineSlider.Value = e.current.TotalMilliseconds;
+                TimelineSlider.Maximum = position.total.TotalMilliseconds;
+                TimelineSlider.Value = position.current.TotalMilliseconds;
             }
             catch { }
         }
