@@ -18,8 +18,8 @@ namespace AppTurismo.Droid.CustomRenderers
 {
     public class VideoViewRenderer : ViewRenderer<VideoView, RelativeLayout>, MediaPlayer.IOnPreparedListener, Android.Views.TextureView.ISurfaceTextureListener, MediaPlayer.IOnCompletionListener
     {
-        TextureView _videoview;
-        VideoView _ws;
+        TextureView _textureView;
+        VideoView _videoView;
         string _videoPath;
         MediaPlayer _mediaPlayer;
         int _screenHeight, _screenWidth;
@@ -38,40 +38,40 @@ namespace AppTurismo.Droid.CustomRenderers
             if (e.NewElement == null)
                 return;
 
-            _ws = e.NewElement;
-            _ws.PauseAction = _ws_PauseRequested;
-            _ws.ResumeAction = _ws_ResumeRequested;
-            _ws.SeekAction = _ws_SeekRequested;
-            _ws.StopAction = _ws_StopRequested;
-            _ws.SourceUpdatedAction = _ws_SourceUpdated;
+            _videoView = e.NewElement;
+            _videoView.PauseAction = _videoView_PauseRequested;
+            _videoView.ResumeAction = _videoView_ResumeRequested;
+            _videoView.SeekAction = _videoView_SeekRequested;
+            _videoView.StopAction = _videoView_StopRequested;
+            _videoView.SourceUpdatedAction = _videoView_SourceUpdated;
 
-            _videoPath = _ws.FileSource;
+            _videoPath = _videoView.FileSource;
 
-            _videoview = new TextureView(Context);
-            _videoview.SurfaceTextureListener = this;
+            _textureView = new TextureView(Context);
+            _textureView.SurfaceTextureListener = this;
 
             RelativeLayout rl = new RelativeLayout(Context);
             rl.SetHorizontalGravity(GravityFlags.CenterHorizontal);
             rl.SetVerticalGravity(GravityFlags.CenterVertical);
-            rl.AddView(_videoview);
+            rl.AddView(_textureView);
 
             SetNativeControl(rl);
             _ready = false;
 
-            if(_ws.AutoRotate)
+            if(_videoView.AutoRotate)
             {
                 SetOrientation(false);
             }
 
-            if (_videoview.IsAvailable)
+            if (_textureView.IsAvailable)
             {
                 // If the TextureView already exists, then immediately start the video now by 
                 // calling our OnSurfaceTextureAvailable handler.
-                OnSurfaceTextureAvailable(_videoview.SurfaceTexture, _videoview.Width, _videoview.Height);
+                OnSurfaceTextureAvailable(_textureView.SurfaceTexture, _textureView.Width, _textureView.Height);
             }
         }
 
-        void _ws_SeekRequested(int value)
+        void _videoView_SeekRequested(int value)
         {
             if (_mediaPlayer != null && _ready)
             {
@@ -79,18 +79,18 @@ namespace AppTurismo.Droid.CustomRenderers
             }
         }
 
-        private void _ws_StopRequested()
+        private void _videoView_StopRequested()
         {
             if (_mediaPlayer != null && _ready)
             {
                 _mediaPlayer.Stop();
                 _ready = false;
                 _stopped = true;
-                _ws.Completed();
+                _videoView.Completed();
             }
         }
 
-        private void _ws_ResumeRequested()
+        private void _videoView_ResumeRequested()
         {
             if (_mediaPlayer != null && _ready && !_mediaPlayer.IsPlaying)
             {
@@ -104,7 +104,7 @@ namespace AppTurismo.Droid.CustomRenderers
             }
         }
 
-        private void _ws_PauseRequested()
+        private void _videoView_PauseRequested()
         {
             if (_mediaPlayer != null && _ready && _mediaPlayer.IsPlaying)
             {
@@ -112,7 +112,7 @@ namespace AppTurismo.Droid.CustomRenderers
             }
         }
 
-        private void _ws_SourceUpdated(string source)
+        private void _videoView_SourceUpdated(string source)
         {
             _videoPath = source;
             // Without a player yet, OnSurfaceTextureAvailable starts the new source
@@ -204,8 +204,8 @@ namespace AppTurismo.Droid.CustomRenderers
                      {
                             if (_videoPath.StartsWith("embedded://"))
                             {
-                                string fileNameonly = Path.GetFileNameWithoutExtension(_videoPath.Replace("embedded://", ""));
-                                string resourcePath = "android.resource://" + Context.PackageName + "/" + "raw" + "/" + fileNameonly;
+                                string fileNameOnly = Path.GetFileNameWithoutExtension(_videoPath.Replace("embedded://", ""));
+                                string resourcePath = "android.resource://" + Context.PackageName + "/" + "raw" + "/" + fileNameOnly;
                                 _mediaPlayer.SetDataSource(Context, Android.Net.Uri.Parse(resourcePath));
                             }
 							else
@@ -250,11 +250,11 @@ namespace AppTurismo.Droid.CustomRenderers
                 {
                     var currentTime = _mediaPlayer.CurrentPosition;
                     var duration = _mediaPlayer.Duration;
-                    _ws.setCurrentTime(currentTime, duration);
+                    _videoView.setCurrentTime(currentTime, duration);
                 }
                 else
                 {
-                    _ws.setCurrentTime(0, 0);
+                    _videoView.setCurrentTime(0, 0);
                 }
 
                 await Task.Delay(15);
@@ -292,14 +292,14 @@ namespace AppTurismo.Droid.CustomRenderers
                 Task.Run(UpdateTime);
 
             });
-            _ws.Ready();
+            _videoView.Ready();
 
 
         }
 
         public void OnCompletion(MediaPlayer mediaPlayer)
         {
-            _ws.Completed();
+            _videoView.Completed();
         }
 
         private void SetVideoSize(int currentViewWidth, int currentViewHeight)
@@ -312,9 +312,9 @@ namespace AppTurismo.Droid.CustomRenderers
                         _vWidth = Math.Max(currentViewWidth, currentViewHeight);
                         _vHeight = Math.Min(currentViewHeight, currentViewWidth);
 
-                    if (_ws != null)
+                    if (_videoView != null)
                     {
-                        _ws.SetAsLandscape();
+                        _videoView.SetAsLandscape();
 
                     }
                 }
@@ -323,9 +323,9 @@ namespace AppTurismo.Droid.CustomRenderers
                         _vHeight = Math.Max(currentViewWidth, currentViewHeight);
                         _vWidth = Math.Min(currentViewHeight, currentViewWidth);
 
-                    if (_ws != null)
+                    if (_videoView != null)
                     {
-                        _ws.SetAsPortrait();
+                        _videoView.SetAsPortrait();
 
                     }
                 }
@@ -343,7 +343,7 @@ namespace AppTurismo.Droid.CustomRenderers
 				var viewAspect = viewWidth / viewHeight;
                 
 
-                var lp = _videoview.LayoutParameters;
+                var lp = _textureView.LayoutParameters;
 
                 if (videoAspect > viewAspect)
                 {
@@ -356,7 +356,7 @@ namespace AppTurismo.Droid.CustomRenderers
                     lp.Width = (int)(videoAspect * currentViewHeight);
                 }
 
-                _videoview.LayoutParameters = lp;
+                _textureView.LayoutParameters = lp;
 
             }
             catch

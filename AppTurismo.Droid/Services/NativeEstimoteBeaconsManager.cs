@@ -44,11 +44,11 @@ namespace AppTurismo.Droid.Services
             m_inside.RemoveAll(regions.Contains);
         }
 
-        public void startRanging(List<BeaconRegion> region)
+        public void startRanging(List<BeaconRegion> regions)
         {
         }
 
-        public void stopRanging(List<BeaconRegion> region)
+        public void stopRanging(List<BeaconRegion> regions)
         {
         }
 

@@ -12,7 +12,7 @@ namespace EstimoteBeacons
         event EventHandler<BeaconRangingInfo> OnRanging;
         void startMonitoring(List<BeaconRegion> regions);
         void stopMonitoring(List<BeaconRegion> regions);
-        void startRanging(List<BeaconRegion> region);
-        void stopRanging(List<BeaconRegion> region);
+        void startRanging(List<BeaconRegion> regions);
+        void stopRanging(List<BeaconRegion> regions);
     }
 }

@@ -62,7 +62,7 @@ namespace Xamarin.Forms
     public abstract class BindableObject : INotifyPropertyChanged
     {
         public static readonly BindableProperty BindingContextProperty = BindableProperty.Create(nameof(BindingContext), typeof(object), typeof(BindableObject), null,
-            propertyChanged: (b, o, n) => b.BindingContextChanged_());
+            propertyChanged: (b, o, n) => b.BindingContextPropertyChanged());
 
         class Slot
         {
@@ -232,7 +232,7 @@ namespace Xamarin.Forms
             bindable.SetValueCore(BindingContextProperty, value, false, true);
         }
 
-        void BindingContextChanged_()
+        void BindingContextPropertyChanged()
         {
             var context = BindingContext;
             foreach (var slot in new List<Slot>(_slots.Values))

@@ -150,8 +150,8 @@ namespace Xamarin.Forms
 
         NavigationPage RequireHost => Host ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
-        public IReadOnlyList<Page> NavigationStack => Host?.Stack ?? (IReadOnlyList<Page>)new Page[0];
-        public IReadOnlyList<Page> ModalStack => Application.Current?.Modals ?? (IReadOnlyList<Page>)new Page[0];
+        public IReadOnlyList<Page> NavigationStack => Host?.Stack ?? new Page[0];
+        public IReadOnlyList<Page> ModalStack => Application.Current?.Modals ?? new Page[0];
         public void InsertPageBefore(Page page, Page before) => RequireHost.InsertPageBefore(page, before);
         public Task<Page> PopAsync() => RequireHost.PopAsync();
         public Task<Page> PopAsync(bool animated) => RequireHost.PopAsync();

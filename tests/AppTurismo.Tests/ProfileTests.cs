@@ -9,7 +9,7 @@ using Xunit;
 
 namespace AppTurismo.Tests
 {
-    /// <summary>The sensorial profile wheel of a product (job 5) and the device language (job 7).</summary>
+    /// <summary>The sensorial profile wheel of a product and the device language.</summary>
     public class ProfileTests
     {
         // The wheel paints at the screen size (360x640 dp): its centre is on the left edge at y 320, rings 32-125, 125-221, 221-317.
