@@ -59,24 +59,24 @@ namespace AppTurismo.ViewModels
 
         private void OpenDownloadPage(string appname)
         {
-            string urlAppUrl = string.Empty;
+            string appUrl = string.Empty;
             string fallbackUrl = string.Empty;
             if (appname == "arvr" && AppManager.Instance.CurrentConfiguration.MultimediaApp != null)
             {
                 var downloadInfo = AppManager.Instance.CurrentConfiguration.MultimediaApp.GetDownloadInfo();
                 if (downloadInfo != null)
                 {
-                    urlAppUrl = downloadInfo.DownloadUrl;
+                    appUrl = downloadInfo.DownloadUrl;
                     fallbackUrl = downloadInfo.FallbackUrl;
                 }
             }
 
-            if (string.IsNullOrWhiteSpace(urlAppUrl) == false)
+            if (string.IsNullOrWhiteSpace(appUrl) == false)
             {
                 try
                 {
-                    if (DependencyService.Get<IDeviceUtils>().CanOpenUri(urlAppUrl))
-                        Device.OpenUri(new Uri(urlAppUrl));
+                    if (DependencyService.Get<IDeviceUtils>().CanOpenUri(appUrl))
+                        Device.OpenUri(new Uri(appUrl));
                     else if (string.IsNullOrWhiteSpace(fallbackUrl) == false)
                         Device.OpenUri(new Uri(fallbackUrl));
                 }
@@ -117,7 +117,7 @@ namespace AppTurismo.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    WebViewSource = (WebViewSource)about.Source;
+                    WebViewSource = about.Source;
                 });
             }
             else if (about.MainText != null)

@@ -16,11 +16,11 @@ namespace AppTurismo.ViewModels
             public ElementGalleryItem Item { get; set; }
             public DelegateCommand OpenImageViewerCommand { get; set;   }
 
-            public ElementGalleryItemWrapper(ElementGalleryItem SourceItem, System.Action DoubleTapAction)
+            public ElementGalleryItemWrapper(ElementGalleryItem sourceItem, System.Action openImageViewerAction)
             {
-                Item = SourceItem;
-                if (DoubleTapAction != null)
-                    OpenImageViewerCommand = new DelegateCommand(DoubleTapAction);
+                Item = sourceItem;
+                if (openImageViewerAction != null)
+                    OpenImageViewerCommand = new DelegateCommand(openImageViewerAction);
             }
         }
 

@@ -193,7 +193,7 @@ namespace AppTurismo.ViewModels
         {
             if (MultimediaElements != null && MultimediaElements.Count() > 0)
             {
-                var toolbarItems = ((Page)Page).ToolbarItems;
+                var toolbarItems = Page.ToolbarItems;
 
                 toolbarItems.Add(new ToolbarItem
                 {

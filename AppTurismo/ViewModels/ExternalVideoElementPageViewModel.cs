@@ -54,7 +54,7 @@ namespace AppTurismo.ViewModels
 
             if (extVideo.Source != null)
             {
-                Device.BeginInvokeOnMainThread(() => { WebViewSource = (WebViewSource)extVideo.Source; });
+                Device.BeginInvokeOnMainThread(() => { WebViewSource = extVideo.Source; });
             }
         }
 

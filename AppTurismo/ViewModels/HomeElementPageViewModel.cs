@@ -229,7 +229,7 @@ namespace AppTurismo.ViewModels
             if (IsTutorialPresent)
             {
                 var toolbarItems = Page.ToolbarItems;
-                toolbarItems.Add(new ToolbarItem() { Command = (ICommand)ShowTutorialCommand, Icon = (FileImageSource)"Info_icon.png", Text = "Tutorial" });
+                toolbarItems.Add(new ToolbarItem() { Command = ShowTutorialCommand, Icon = "Info_icon.png", Text = "Tutorial" });
             }
         }
         #endregion

@@ -31,7 +31,7 @@ namespace AppTurismo.ViewModels
         {
             if (parameters.ContainsKey("filename"))
             {
-                Filename = ((object)parameters["filename"]).ToString();
+                Filename = parameters["filename"].ToString();
             }
         }
     }

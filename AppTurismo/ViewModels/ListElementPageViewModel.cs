@@ -140,7 +140,7 @@ namespace AppTurismo.ViewModels
             var listElem = element as ListElement;
             if (listElem != null)
             {
-                ChildElements = listElem.ChildElements.Where(li => li.IsInFilters((element as ListElement).Filters));
+                ChildElements = listElem.ChildElements.Where(li => li.IsInFilters(listElem.Filters));
                 ListFilters = listElem.Filters;
                 ShowFiltersCommand.RaiseCanExecuteChanged();
                 AddToolbarItems();
@@ -162,7 +162,7 @@ namespace AppTurismo.ViewModels
             if ((ListFilters != null) && (ListFilters.Count() > 0))
             {
                 var toolbarItems = Page.ToolbarItems;
-                toolbarItems.Add(new ToolbarItem() { Command = (ICommand)ShowFiltersCommand, Icon = (FileImageSource)"toolbar_item_filter.png", Text = "Multimedia"});
+                toolbarItems.Add(new ToolbarItem() { Command = ShowFiltersCommand, Icon = "toolbar_item_filter.png", Text = "Multimedia"});
 
             }
         }

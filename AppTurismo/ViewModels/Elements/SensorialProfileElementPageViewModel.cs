@@ -30,7 +30,7 @@ namespace AppTurismo.ViewModels
         public DelegateCommand SendProfileCommand { get; set; }
         public DelegateCommand ToggleShowSentProfilesCommand { get; set; }
         public DelegateCommand SendRatingCommand { get; set; }
-        public DelegateCommand ToggleShowCorrectProfiles { get; set; }
+        public DelegateCommand ToggleShowCorrectProfilesCommand { get; set; }
 
         public SensorialProfileLevel RootLevel
         {
@@ -105,7 +105,7 @@ namespace AppTurismo.ViewModels
             SendProfileCommand = new DelegateCommand(SendProfileAction);
             ToggleShowSentProfilesCommand = new DelegateCommand(() => { SentProfilesShowing = !SentProfilesShowing; });
             SendAnalysisCommand = new DelegateCommand(() => { ResultsShowing = true; });
-            ToggleShowCorrectProfiles = new DelegateCommand(() => { CorrectProfilesShowing = !CorrectProfilesShowing; });
+            ToggleShowCorrectProfilesCommand = new DelegateCommand(() => { CorrectProfilesShowing = !CorrectProfilesShowing; });
             SendRatingCommand = new DelegateCommand(SendRatingAction);
         }
 
