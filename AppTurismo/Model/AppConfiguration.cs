@@ -140,13 +140,13 @@ namespace AppTurismo.Model
             });
         }
 
-        internal ElementId getElementForZone(string zoneFromNotification)
+        internal ElementId getElementForZone(string zone)
         {
             if (Beacons != null)
             {
                 foreach (BeaconDefinition def in Beacons)
                 {
-                    if (def.Identifier == zoneFromNotification)
+                    if (def.Identifier == zone)
                     {
                         return def.Element;
                     }

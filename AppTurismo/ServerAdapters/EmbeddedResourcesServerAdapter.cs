@@ -35,7 +35,7 @@ namespace AppTurismo.ServerAdapters
 
         public async Task<ServerResponse> GetAppConfiguration()
         {
-            string data = await ReadRosourceFileString("AppTurismo.Resources." + RootFolderForPath + "app.xml");
+            string data = await ReadResourceFileString("AppTurismo.Resources." + RootFolderForPath + "app.xml");
             if (!string.IsNullOrWhiteSpace(data))
             {
                 return new ServerResponse(ResponseStatus.OK, data);
@@ -54,7 +54,7 @@ namespace AppTurismo.ServerAdapters
 
         public async Task<ServerResponse> GetElement(ElementId id)
         {
-            string data = await ReadRosourceFileString("AppTurismo.Resources." + RootFolderForPath + id.Type + "." + id.Id + ".xml");
+            string data = await ReadResourceFileString("AppTurismo.Resources." + RootFolderForPath + id.Type + "." + id.Id + ".xml");
             if (!string.IsNullOrWhiteSpace(data))
             {
                 return new ServerResponse(ResponseStatus.OK, data);
@@ -83,7 +83,7 @@ namespace AppTurismo.ServerAdapters
         }
 
 
-        private async Task<string> ReadRosourceFileString(string path)
+        private async Task<string> ReadResourceFileString(string path)
         {
             try
             {

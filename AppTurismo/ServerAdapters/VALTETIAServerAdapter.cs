@@ -456,17 +456,17 @@ namespace AppTurismo.ServerAdapters
 
                     if (string.IsNullOrEmpty(townId) || (valtetiaPoi.Comune == townId))
                     {
-                        bool isPropertyInt = int.TryParse(valtetiaPoi.Comune, out int townIdInt) && m_townsIds.ContainsKey(townIdInt);
+                        bool isTownConfigured = int.TryParse(valtetiaPoi.Comune, out int townIdInt) && m_townsIds.ContainsKey(townIdInt);
 
                         BaseElement poiItem = new BaseElement()
                         {
                             Id = new ElementId("detail", valtetiaPoi.Id + "_pois"),
                             Title = HttpUtility.HtmlDecode(valtetiaPoi.Title.Rendered),
-                            Subtitle = (isPropertyInt) ? m_townsIds[townIdInt].ToString().Replace('_', ' ') : null,
+                            Subtitle = (isTownConfigured) ? m_townsIds[townIdInt].ToString().Replace('_', ' ') : null,
                             Icon = valtetiaPoi.MainFeaturedImage,
                             Aspect = new BaseAspect
                             {
-                                BackgroundColor = Color.FromHex((isPropertyInt) ? m_townsColors[m_townsIds[townIdInt]] : "#666666"),
+                                BackgroundColor = Color.FromHex((isTownConfigured) ? m_townsColors[m_townsIds[townIdInt]] : "#666666"),
                                 PrimaryColor = Color.Black
                             }
                         };
@@ -636,7 +636,7 @@ namespace AppTurismo.ServerAdapters
                     {
                         if (m_pois == null || m_pois.Count <= 0)
                             await GetPoisList(SERVER_API_GET_POIS, TITLE_EVENTS, COLOR_EVENTS);
-                        return GetPoi(m_pois.Find(valtetiaTown => valtetiaTown.Id == id.Id.Replace("_pois", "")));
+                        return GetPoi(m_pois.Find(poi => poi.Id == id.Id.Replace("_pois", "")));
                     }
                     else if (id.Id.Contains("_town"))
                     {

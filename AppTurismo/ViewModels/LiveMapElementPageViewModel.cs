@@ -216,9 +216,9 @@ namespace AppTurismo.ViewModels
             IsUpdatingPositions = false;
         }
 
-        private void AddPinsToMap(IEnumerable<BaseElement> value)
+        private void AddPinsToMap(IEnumerable<BaseElement> elements)
         {
-            foreach (var child in value)
+            foreach (var child in elements)
             {
                 if (child.IsPositionPresent || child.Id != null)
                 {

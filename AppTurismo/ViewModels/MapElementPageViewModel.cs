@@ -234,7 +234,7 @@ namespace AppTurismo.ViewModels
                     finalLat = (latMin + latMax) / 2;
                     finalLong = (longMin + longMax) / 2;
 
-                    distance = (7958.75 * Math.Asin(Math.Min(1, Math.Sqrt(Math.Pow(Math.Sin((DiffRadian(latMin, latMax)) / 2.0), 2.0) + Math.Cos(ToRadian(latMin)) * Math.Cos(ToRadian(latMax)) * Math.Pow(Math.Sin((DiffRadian(longMin, longMax)) / 2.0), 2.0)))));
+                    distance = (EarthRadiusInKilometers * CenterOnPinsZoomMultiplier * Math.Asin(Math.Min(1, Math.Sqrt(Math.Pow(Math.Sin((DiffRadian(latMin, latMax)) / 2.0), 2.0) + Math.Cos(ToRadian(latMin)) * Math.Cos(ToRadian(latMax)) * Math.Pow(Math.Sin((DiffRadian(longMin, longMax)) / 2.0), 2.0)))));
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -270,9 +270,9 @@ namespace AppTurismo.ViewModels
             }
         }
 
-        private void AddPinsToMap(IEnumerable<BaseElement> value)
+        private void AddPinsToMap(IEnumerable<BaseElement> elements)
         {
-            foreach (var child in value)
+            foreach (var child in elements)
             {
                 if (child.IsPositionPresent)
                 {

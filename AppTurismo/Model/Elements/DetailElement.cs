@@ -35,7 +35,7 @@ namespace AppTurismo.Model.Elements
         public ElementGalleryItem() : this(string.Empty)
         { }
 
-        public ElementGalleryItem(string image) : this(image, (string)null)
+        public ElementGalleryItem(string image) : this(image, null)
         { }
 
         public ElementGalleryItem(string image, string caption)

@@ -10,7 +10,7 @@ namespace AppTurismo.Model.VALTETIADataClasses
     {
         public static VALTETIATown FromJson(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<VALTETIATown>(json, Converter.Settings);
 
-        public static List<VALTETIATown> ListFromJson(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<List<VALTETIATown>>(json, Converter.Settings).Where((valtetiaEvent) => valtetiaEvent.Status == "publish").ToList();
+        public static List<VALTETIATown> ListFromJson(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<List<VALTETIATown>>(json, Converter.Settings).Where((town) => town.Status == "publish").ToList();
 
         [JsonProperty("id")]
         public int Id { get; set; }
