@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Input;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Navigation;
