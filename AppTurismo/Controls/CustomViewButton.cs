@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using AppTurismo.Model.AspectDefinitions;
@@ -22,16 +23,20 @@ namespace AppTurismo.Controls
         public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(CustomViewButton), null, BindingMode.OneWay, propertyChanged: (bindable, oldValue, newValue) =>
         {
             var view = bindable as CustomViewButton;
+            if (oldValue is ICommand oldCommand)
+                oldCommand.CanExecuteChanged -= view.Command_CanExecuteChanged;
             var command = newValue as ICommand;
             if (command != null)
             {
-                command.CanExecuteChanged += (sender, e) =>
-                {
-                    view.Enabled = command.CanExecute(view.CommandParameter);
-                };
+                command.CanExecuteChanged += view.Command_CanExecuteChanged;
                 view.Enabled = command.CanExecute(view.CommandParameter);
             }
         });
+
+        void Command_CanExecuteChanged(object sender, EventArgs e)
+        {
+            Enabled = Command.CanExecute(CommandParameter);
+        }
 
         public ICommand Command
         {
@@ -102,10 +107,11 @@ namespace AppTurismo.Controls
                 else if (c.Contains("*"))
                 {
                     var star = c.IndexOf('*');
-                    view.grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(int.Parse(c.Remove(star)), GridUnitType.Star) });
+                    var weight = c.Remove(star);
+                    view.grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(string.IsNullOrWhiteSpace(weight) ? 1 : double.Parse(weight, CultureInfo.InvariantCulture), GridUnitType.Star) });
                 }
                 else
-                    view.grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(int.Parse(c), GridUnitType.Absolute) });
+                    view.grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(double.Parse(c, CultureInfo.InvariantCulture), GridUnitType.Absolute) });
             }
             if (view.ColumnsNumber != null && view.ColumnsNumber != view.ColumnDefinitions.Count)
                 throw new InvalidOperationException("Columns number must match the value indicated in ColumnsNumber property");
@@ -138,10 +144,11 @@ namespace AppTurismo.Controls
                 else if (c.Contains("*"))
                 {
                     var star = c.IndexOf('*');
-                    view.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(int.Parse(c.Remove(star)), GridUnitType.Star) });
+                    var weight = c.Remove(star);
+                    view.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(string.IsNullOrWhiteSpace(weight) ? 1 : double.Parse(weight, CultureInfo.InvariantCulture), GridUnitType.Star) });
                 }
                 else
-                    view.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(int.Parse(c), GridUnitType.Absolute) });
+                    view.grid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(double.Parse(c, CultureInfo.InvariantCulture), GridUnitType.Absolute) });
             }
             if (view.RowsNumber != null && view.RowsNumber != view.RowDefinitions.Count)
                 throw new InvalidOperationException("Rows number must match the value indicated in RowsNumber property");

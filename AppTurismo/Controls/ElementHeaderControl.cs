@@ -56,6 +56,7 @@ namespace AppTurismo.Controls
 				return;
 			}
 
+			control.IsVisible = true;
 			control.titleLabel.Text = element.Title;
 
 			if (AppManager.Instance.CurrentConfiguration.HeaderAspect != null)

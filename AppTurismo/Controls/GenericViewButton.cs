@@ -16,18 +16,26 @@ namespace AppTurismo.Controls
 									{
 										var view = bindable as GenericViewButton;
 
+										if (oldValue is ICommand oldCommand)
+										{
+											oldCommand.CanExecuteChanged -= view.Command_CanExecuteChanged;
+										}
+
 										if (!(newValue is ICommand command))
 										{
 											return;
 										}
 
-										command.CanExecuteChanged += (sender, e) =>
-										{
-											view.Enabled = command.CanExecute(null);
-										};
+										command.CanExecuteChanged += view.Command_CanExecuteChanged;
 
 										view.Enabled = command.CanExecute(null);
 									});
+
+		void Command_CanExecuteChanged(object sender, EventArgs e)
+		{
+			Enabled = Command.CanExecute(null);
+		}
+
 		protected Grid grid;
 		protected BoxView overlay;
 		public GenericViewButton()

@@ -20,7 +20,7 @@ namespace AppTurismo.Controls
         public BaseElement SelectedElement { get; set; }
 
         public static readonly BindableProperty SelectedElementProperty =
-            BindableProperty.Create(nameof(SelectedElement), typeof(BaseElement), typeof(ListElementButtonList), defaultValue: null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
+            BindableProperty.Create(nameof(SelectedElement), typeof(BaseElement), typeof(MapElementButtonsList), defaultValue: null, defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
                 {
                     var control = bindable as MapElementButtonsList;
                     if (control != null)
@@ -194,7 +194,7 @@ namespace AppTurismo.Controls
         }
 
         public static readonly BindableProperty ItemsSourceProperty =
-            BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IEnumerable), typeof(ListElementButtonList), defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
+            BindableProperty.Create(nameof(ItemsSource), typeof(System.Collections.IEnumerable), typeof(MapElementButtonsList), defaultBindingMode: BindingMode.Default, propertyChanged: (bindable, oldValue, newValue) =>
             {
                 var control = bindable as MapElementButtonsList;
                 if (control != null)

@@ -316,7 +316,7 @@ namespace AppTurismo.ServerAdapters
                     Aspect = new BaseAspect()
                     {
                         PrimaryColor = Color.White,
-                        BackgroundColor = Color.FromHex(m_townsColors[m_townsIds[int.Parse(eventDescriptorId)]])
+                        BackgroundColor = Color.FromHex(m_townsIds.ContainsKey(int.Parse(eventDescriptorId)) ? m_townsColors[m_townsIds[int.Parse(eventDescriptorId)]] : "#666666")
                     }
                 };
 
@@ -341,7 +341,7 @@ namespace AppTurismo.ServerAdapters
                     }
 
                     detail.Infos.Add(new ElementInfoItem() {
-                        Title = eventDescriptor.Comune >= 0 ? m_townsIds[eventDescriptor.Comune].ToString().Replace("_", " ") : "Data",
+                        Title = eventDescriptor.Comune >= 0 && m_townsIds.ContainsKey(eventDescriptor.Comune) ? m_townsIds[eventDescriptor.Comune].ToString().Replace("_", " ") : "Data",
                         Text = evDate,
                         Type = ElementInfoItem.ElementInfoItemType.Text });
                 }

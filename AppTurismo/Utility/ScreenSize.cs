@@ -44,7 +44,8 @@ namespace AppTurismo.Utility
         {
             try
             {
-                return (ScreenSize.ScreenWidth / ScreenSize.ScreenScaling) * (height / width);
+                var proportionalHeight = (ScreenSize.ScreenWidth / ScreenSize.ScreenScaling) * (height / width);
+                return double.IsNaN(proportionalHeight) || double.IsInfinity(proportionalHeight) ? defaultValue : proportionalHeight;
             }
             catch
             {

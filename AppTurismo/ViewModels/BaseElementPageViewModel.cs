@@ -154,6 +154,11 @@ namespace AppTurismo.ViewModels
                 {
                     SetElement(element);
                     LogToAnalytics();
+                    // OnNavigatedTo may have run before the element was loaded
+                    if (MyBaseElement != null)
+                    {
+                        AppManager.Instance.SetAsCurrentPage(MyBaseElement);
+                    }
                 });
                 IsLoading = false;
             }

@@ -209,7 +209,7 @@ namespace AppTurismo.ViewModels
             }
             if (MyBaseElement != null)
             {
-                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInRange(latitude, longitude, range) && li.IsInTextSearch(SearchTextFilter));
+                ChildElements = ((ListElement)MyBaseElement).ChildElements.Where(li => li.IsInFilters(((ListElement)MyBaseElement).Filters) && li.IsInRange(latitude, longitude, range) && li.IsInTextSearch(SearchTextFilter));
             }
         }
 

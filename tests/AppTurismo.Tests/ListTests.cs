@@ -96,5 +96,12 @@ namespace AppTurismo.Tests
             Assert.False(element.IsInFilters(filters));
             Assert.True(new BaseElement().IsInFilters(new List<ListElementFilter> { dropDown }));
         }
+
+        [Fact]
+        public void ASearchLeavesOutAnElementWithoutTitle()
+        {
+            Assert.False(new BaseElement().IsInTextSearch("festa"));
+            Assert.True(new BaseElement().IsInTextSearch(" "));
+        }
     }
 }

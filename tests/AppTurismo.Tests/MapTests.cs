@@ -65,7 +65,7 @@ namespace AppTurismo.Tests
             Assert.Contains("(pin Duomo di Fermo *selected*) 43.1611,13.7197", phone.Screen);
             Assert.Contains("(map centred on 43.1611,13.7197)", phone.Screen);
             Assert.Equal("Duomo di Fermo", vm.SelectedElement.Title);
-            Assert.Same(vm.SelectedElement, Descendants(page).OfType<MapElementButtonsList>().Single().SelectedElement);
+            Assert.Same(vm.SelectedElement, Phone.Descendants(page).OfType<MapElementButtonsList>().Single().SelectedElement);
 
             phone.Send("tap Chiesa di San Giorgio");
             Assert.Contains("(pin Chiesa di San Giorgio *selected*)", phone.Screen);
@@ -115,8 +115,6 @@ namespace AppTurismo.Tests
 
         // The action bar's items on the last screen printed.
         static string Toolbar(string screen) => screen.Split('\n').Reverse().TakeWhile(l => !l.StartsWith("== ")).LastOrDefault(l => l.StartsWith("[toolbar]")) ?? "";
-
-        static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         // Sends the line, then waits for the page it opens (the replies may come after the screen printed).
         static T Open<T>(Phone phone, string line) where T : Page

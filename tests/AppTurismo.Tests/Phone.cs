@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -22,6 +24,9 @@ namespace AppTurismo.Tests
 
         /// <summary>The page shown inside the burger menu's navigation page.</summary>
         public static Page Shown => ((NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail).CurrentPage;
+
+        /// <summary>An element and, in tree order, every element under it.</summary>
+        public static IEnumerable<Element> Descendants(Element element) => new[] { element }.Concat(element.LogicalChildren.SelectMany(Descendants));
 
         public Phone(bool serverUp = true)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using AppTurismo.Controls.SensorialProfile;
 using AppTurismo.Managers;
 using AppTurismo.Resources;
 using Xamarin.Forms;
@@ -53,9 +54,11 @@ namespace AppTurismo.Tests
             phone.Send(Ring3Down);
             Assert.Contains("[alert] Inviato: Il descrittore è stato inviato. [Chiudi]", phone.Send("tap OK"));
             phone.Send("alert ok");
+            var firstSentLabel = Phone.Descendants(Phone.Descendants(Phone.Shown).OfType<SentProfilesList>().Single()).OfType<SentProfilesLabel>().Single();
             phone.Send(Ring1Up);
             phone.Send("tap OK");
             phone.Send("alert ok");
+            Assert.Null(firstSentLabel.SentProfiles); // the label the sent list replaced no longer follows the sent profiles
             Assert.Equal(new[] { "4/111", "4/222" }, phone.Server.Profiles.Select(p => p["prodotto"] + "/" + p["profilo"]));
             var sent = phone.Send("tap Inviati");
             Assert.Contains("Ciliegia", sent);

@@ -41,8 +41,8 @@ namespace AppTurismo.Controls.SensorialProfile
                 if (newCollection != null)
                 {
                     newCollection.CollectionChanged += label.UpdateCollection;
-                    label.UpdateString();
                 }
+                label.UpdateString();
             }
         }
 

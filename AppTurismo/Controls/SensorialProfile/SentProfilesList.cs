@@ -1,6 +1,7 @@
 using FFImageLoading.Forms;
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Input;
 using AppTurismo.Model.SensorialProfile;
 using Xamarin.Forms;
@@ -183,6 +184,11 @@ namespace AppTurismo.Controls.SensorialProfile
         {
             Device.BeginInvokeOnMainThread(() =>
             {
+                // The labels removed stop following the collection
+                foreach (var sentProfilesLabel in mainStack.Children.OfType<SentProfilesLabel>())
+                {
+                    sentProfilesLabel.SentProfiles = null;
+                }
                 mainStack.Children.Clear();
                 if (SentProfiles.Count > 0)
                 {

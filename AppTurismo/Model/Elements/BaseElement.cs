@@ -165,7 +165,7 @@ namespace AppTurismo.Model.Elements
 
         internal bool IsInTextSearch(string text)
         {
-            return string.IsNullOrWhiteSpace(text) || (Title.ToUpperInvariant().IndexOf(text.ToUpperInvariant()) >= 0);
+            return string.IsNullOrWhiteSpace(text) || (Title?.ToUpperInvariant().IndexOf(text.ToUpperInvariant()) >= 0);
         }
 
         public static string GetLocalizedString(string str)
