@@ -22,6 +22,7 @@ namespace AppTurismo.Droid.CustomRenderers
         VideoView _videoView;
         string _videoPath;
         MediaPlayer _mediaPlayer;
+        Surface _surface;
         int _screenHeight, _screenWidth;
         bool _ready, _stopped;
 
@@ -137,8 +138,8 @@ namespace AppTurismo.Droid.CustomRenderers
             _mediaPlayer = new MediaPlayer();
             _mediaPlayer.SetOnPreparedListener(this);
             _mediaPlayer.SetOnCompletionListener(this);
-            var surface = new Surface(surfaceTexture);
-            _mediaPlayer.SetSurface(surface);
+            _surface = new Surface(surfaceTexture);
+            _mediaPlayer.SetSurface(_surface);
             StartVideo();
         }
 
@@ -153,6 +154,8 @@ namespace AppTurismo.Droid.CustomRenderers
                 _mediaPlayer = null;
                 _stopped = false;
             }
+            _surface?.Release();
+            _surface = null;
             SetOrientation(true);
             return false;
         }

@@ -155,6 +155,10 @@ namespace Android.Views
         public Surface(SurfaceTexture surfaceTexture)
         {
         }
+
+        public void Release()
+        {
+        }
     }
 
     public enum SurfaceOrientation
