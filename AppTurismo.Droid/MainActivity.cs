@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
+using AppTurismo.Utility;
 using Prism;
 using Prism.Ioc;
 
@@ -17,6 +18,11 @@ namespace AppTurismo.Droid
             base.OnCreate(bundle);
 
             global::Xamarin.Forms.Forms.Init(this, bundle);
+            var metrics = Resources.DisplayMetrics;
+            ScreenSize.ScreenWidth = metrics.WidthPixels;
+            ScreenSize.ScreenHeight = metrics.HeightPixels;
+            ScreenSize.ScreenScaling = metrics.Density;
+            ScreenSize.ScreenDensity = metrics.Density;
             LoadApplication(new App(new AndroidInitializer()));
             OpenNotificationZone(Intent);
         }

@@ -64,7 +64,7 @@ namespace AppTurismo.Tests
             Open(phone, "I comuni", "Porto San Giorgio", "LUOGHI DA VISITARE", "Chiesa di San Giorgio");
 
             Assert.IsType<DetailWithGalleryElementPage>(Phone.Shown);
-            Assert.Equal(320, ((DetailWithGalleryElementPageViewModel)Phone.Shown.BindingContext).HeaderCarouselHeight); // no screen size known: the default
+            Assert.Equal(270, ((DetailWithGalleryElementPageViewModel)Phone.Shown.BindingContext).HeaderCarouselHeight); // 360 dp wide x 768 / 1024
             Assert.Contains("(image poi_1_b.jpg)\n(indicators ●○○)", phone.Screen);
             Assert.Contains("\nCostruita nel Settecento", phone.Screen);
             Assert.DoesNotContain("Prenota", phone.Screen);

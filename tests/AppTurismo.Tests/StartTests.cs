@@ -30,6 +30,7 @@ namespace AppTurismo.Tests
             using var phone = new Phone();
 
             Assert.Contains("Gli eventi", phone.Screen);
+            Assert.Equal(720, ((HomeElementPageViewModel)Phone.Shown.BindingContext).HeaderHeight); // 1500 x 720 pixels / (750 x density 2)
             Assert.Contains("Scopri il Fermano", phone.Send("menu"));
             phone.Send("tap Gli eventi");
             var nav = (NavigationPage)((MasterDetailPage)Application.Current.MainPage).Detail;
